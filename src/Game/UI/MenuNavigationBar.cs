@@ -1,0 +1,12 @@
+using Game.Managers;
+using UnityEngine;
+
+namespace Game.UI
+{
+
+public class MenuNavigationBar : UINavigationBar
+{
+
+    }
+
+}
