@@ -2,6 +2,7 @@ using Game.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Game.Network;
+using RuntimeData = Game.Network.RuntimeData;
 using Utils.Delegates.Shared;
 using Game.User;
 

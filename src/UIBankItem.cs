@@ -1,4 +1,5 @@
 using System;
+using Game.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -217,8 +217,8 @@ namespace Game.Actors
 
 		#region Misc
 
-		public void SetPosition(Vector3 pos, bool isSync = false) {
-			// isSync is not read; every call replaces the target position.
+		public void SetPosition(Vector3 pos, bool isUpdatePrevPos = false) {
+			// isUpdatePrevPos is not read; every call replaces the target position.
 			_syncEndPos = pos;
 			_nextState = new State() {
 				syncPos = pos,

@@ -3,6 +3,7 @@ using Game.Network.SerializableData;
 using Game.Managers;
 using Game.Match;
 using Game.Network;
+using RuntimeData = Game.Network.RuntimeData;
 using Game.User;
 using Garmerel.Network;
 using Garmerel.Utils;

@@ -400,6 +400,7 @@ namespace Game.Level
 					break;
 				}
 				_counter = num2;
+				Singleton<EventManager>.Instance.CallOnTickOrSyncReceived();
 				uint num3 = packet.ReadUInt32();
 				// Arena lifetime is stored as a DateTime counted from DateTime's default value, so
 				// only its time part carries meaning; 90500 ms reads as 00:01:30.5.
@@ -421,6 +422,7 @@ namespace Game.Level
 					break;
 				}
 				_counter = num;
+				Singleton<EventManager>.Instance.CallOnTickOrSyncReceived();
 				byte b2 = packet.ReadUInt8();
 				for (int i = 0; i < b2; i++)
 				{

@@ -2,7 +2,6 @@ using Game.UI;
 using UnityEngine;
 using DG.Tweening;
 
-public enum EUIAnimationType {None, DoTween, Unity};
 
 namespace Game.UI
 {

@@ -273,7 +273,7 @@ namespace Garmerel.Network
       private void ReceiveCallback(IAsyncResult asyncResult)
       {
          // Once disconnected, returns without re-arming, which ends the receive loop.
-         if (!this.socket.Connected)
+         if (this.socket == null || !this.socket.Connected)
             return;
 
          try

@@ -1,0 +1,4 @@
+namespace Utils.Delegates.Shared
+{
+    public delegate void VoidDelegate();
+}
