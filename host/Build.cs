@@ -87,12 +87,16 @@ static class B
             Object.DestroyImmediate(old);
     }
 
-    // Adds a component and fills its serialized component references with blank children.
+    // Adds a component; a game component gets its serialized component and sprite references filled
+    // with blanks.
     public static Component Add(GameObject go, Type t)
     {
         var c = go.GetComponent(t) ?? go.AddComponent(t);
+        if (t.Assembly == typeof(Object).Assembly) return c;
         foreach (var f in Serialized(t))
-            if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && (Object)f.GetValue(c) == null)
+            if (f.GetValue(c) is var v && (v is Object o ? o != null : v != null)) continue;
+            else if (f.FieldType == typeof(Sprite)) f.SetValue(c, Sprite(f.Name));
+            else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
                 f.SetValue(c, Under(Prefab(f.FieldType, f.Name), go).GetComponent(f.FieldType));
         return c;
     }
@@ -114,10 +118,11 @@ static class B
     // What a placeholder cannot know, by rule: components that work only together, ...
     static readonly (string has, Type needs)[] Needs =
     {
-        ("ButtonImageToggle", typeof(Button)), ("ButtonDoubleImageToggle", typeof(Button)),
-        ("Button", typeof(Image)), ("UIPageItem", typeof(Image)),
+        ("ButtonImageToggle", typeof(Button)), ("ButtonDoubleImageToggle", typeof(Button)), ("Button", typeof(Image)),
+        ("UIPageItem", typeof(Image)),
         ("GroundBoomFx", typeof(MeshRenderer)), ("MassEffect", typeof(MeshRenderer)),
     };
+    // ... renderers have a material, views animate with DOTween, ...
     // ... the component each item prefab carries (pages are empty prefabs), ...
     static readonly Dictionary<string, string> ItemOf = new()
     {
@@ -137,34 +142,45 @@ static class B
         ("UIBankItem", "_buyBtn", new[] { "_buyHintLabel" }),
     };
     // ... and the objects that start hidden.
-    static readonly string[] Hidden = { "_buyConfirmPanel", "_buyBtn", "_buyHintLabel", "_splashPanel", "boostsPanel" };
+    static readonly string[] Hidden =
+    {
+        "_buyConfirmPanel", "_buyBtn", "_splashPanel", "hudPanel", "boostsPanel", "settingsPanel", "beam",
+        "_shieldBuff", "_spikesBuff", "_magnetBuff", "_massBuff",
+    };
 
     static readonly HashSet<GameObject> Finished = new();
 
     public static void Finish(GameObject root)
     {
         if (!Finished.Add(root)) return;
-        for (int pass = 0; pass < 2; pass++)
-            foreach (var c in root.GetComponentsInChildren<Component>(true))
+        foreach (var c in root.GetComponentsInChildren<Component>(true))
+        {
+            string type = c.GetType().Name;
+            if (ItemOf.TryGetValue(type, out var item))
             {
-                foreach (var (has, needs) in Needs)
-                    if (c.GetType().Name == has) Add(c.gameObject, needs);
-                if (c is Game.UI.UIView v) v.UiAnimationType = EUIAnimationType.DoTween;
-                if (pass == 0 && ItemOf.TryGetValue(c.GetType().Name, out var item))
-                {
-                    Set(c, "_itemPrefab", Done(Prefab(item)).transform);
-                    if (c.GetType().GetField("_contentPrefab", Inst) != null) Set(c, "_contentPrefab", Empty("Page").transform);
-                }
-                if (pass == 0 && c.GetType().GetField("_ballImages", Inst) != null) Set(c, "_ballImages", Skins.Select(Sprite));
-                foreach (var (type, container, fields) in Groups)
-                    if (pass == 0 && c.GetType().Name == type)
-                        foreach (var f in fields) Under(GoOf(Get<object>(c, f)), GoOf(Get<object>(c, container)));
-                foreach (var f in Serialized(c.GetType()))
-                    if (pass == 0 && Runtime.Contains(f.Name) && GoOf(f.GetValue(c)) is GameObject r && r != c.gameObject && Inside(r, c.gameObject))
-                        Set(c, f.Name, null);
-                foreach (var f in Serialized(c.GetType()))
-                    if (Hidden.Contains(f.Name) && GoOf(f.GetValue(c)) is GameObject h && h != c.gameObject) h.SetActive(false);
+                Set(c, "_itemPrefab", Done(Prefab(item)).transform);
+                if (Has(c, "_contentPrefab")) Set(c, "_contentPrefab", Empty("Page").transform);
             }
+            if (Has(c, "_ballImages")) Set(c, "_ballImages", Skins.Select(Sprite));
+            foreach (var (t, container, fields) in Groups)
+                if (t == type) foreach (var f in fields) Under(GoOf(Get<object>(c, f)), GoOf(Get<object>(c, container)));
+            foreach (var f in Serialized(c.GetType()))
+                if (GoOf(f.GetValue(c)) is not GameObject go || go == c.gameObject) continue;
+                else if (Runtime.Contains(f.Name) && Inside(go, c.gameObject)) Set(c, f.Name, null);
+                else if (Hidden.Contains(f.Name)) go.SetActive(false);
+        }
+        foreach (var c in root.GetComponentsInChildren<Component>(true))
+        {
+            Need(c);
+            if (c is Game.UI.UIView v) v.UiAnimationType = EUIAnimationType.DoTween;
+            if (c is Renderer r && r.sharedMaterial == null) r.sharedMaterial = Material(c.name);
+        }
+    }
+
+    static void Need(Component c)
+    {
+        foreach (var (has, needs) in Needs)
+            if (c.GetType().Name == has && c.GetComponent(needs) == null) Need(Add(c.gameObject, needs));
     }
 
     public static GameObject Done(GameObject prefab) { Finish(prefab); return prefab; }

@@ -82,8 +82,6 @@ static class GameScenes
         B.Set(p, "body", ball);
         B.Set(p, "uiNicknameItem", null);
         B.Set(p, "magnetBeamFx", null);
-        foreach (var buff in new[] { "_shieldBuff", "_spikesBuff", "_magnetBuff", "_massBuff" })
-            B.Get<Component>(p, buff).gameObject.SetActive(false);
         return B.Done(go);
     }
 
@@ -99,8 +97,6 @@ static class GameScenes
             B.Under(B.Get<Component>(ui, f).gameObject, ui.boostsPanel);
         foreach (var f in new[] { "_swipeBtn", "_splitScreenBtn" })
             B.Under(B.Get<Component>(ui, f).gameObject, ui.settingsPanel.gameObject);
-        ui.settingsPanel.gameObject.SetActive(false);
-        ui.hudPanel.SetActive(false);
         B.Set(ui, "touchMarkerImage", B.Add<Image>(ui.touchMarker.gameObject));
         B.Set(ui, "stickjawImage", B.Add<Image>(ui.stickjaw.gameObject));
         var debug = B.Under(B.Prefab(typeof(HUDNode), "DebugHUD"), ui.hudPanel);

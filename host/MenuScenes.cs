@@ -105,6 +105,14 @@ static class MenuScenes
             B.Set(view, "_uiTransition", transition);
             foreach (var (field, toggle) in Toggles)
                 if (B.Has(view, field)) B.Add(B.Get<Component>(view, field).gameObject, toggle);
+            if (B.Has(transition, "_rootTransform"))
+            {
+                // A popup's dialog slides and fades as one: its parts sit in the root, which has the CanvasGroup.
+                var root = B.Get<RectTransform>(transition, "_rootTransform");
+                foreach (var child in go.transform.Cast<Transform>().Where(c => c != root).ToList()) child.SetParent(root, false);
+                var group = B.Add<CanvasGroup>(root.gameObject);
+                if (B.Has(transition, "_rootCanvasGroup")) B.Set(transition, "_rootCanvasGroup", group);
+            }
             switch (view)
             {
                 case BankPanel bank:
@@ -144,7 +152,6 @@ public class PointerWire : MonoBehaviour
     {
         var w = go.AddComponent<PointerWire>();
         (w.target, w.type, w.method) = (target, type, method);
-        go.GetComponent<EventTrigger>();
     }
 
     void Awake()

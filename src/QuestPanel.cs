@@ -79,9 +79,12 @@ public class QuestPanel : Panel
     {
         base.Show(silent);
 
-	    for (int i = 0; i < _pageControl.Rects.Length; i++)
+	    if (_pageControl.Rects != null)
 	    {
-	        _pageControl.Rects[i].gameObject.SetActive(true);
+	        for (int i = 0; i < _pageControl.Rects.Length; i++)
+	        {
+	            _pageControl.Rects[i].gameObject.SetActive(true);
+	        }
 	    }
     }
 

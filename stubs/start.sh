@@ -4,6 +4,7 @@
 # and runs the example start (host/) in the foreground; the servers stop when it ends.
 # Usage: bash stubs/start.sh [server options]   (e.g. --redirect dev1.game-server.example)
 set -euo pipefail
+export NO_PROXY="${NO_PROXY:+$NO_PROXY,}.example" no_proxy="${no_proxy:+$no_proxy,}.example"
 cd "$(dirname "$0")/.."
 dotnet build stubs/Servers/Servers.csproj -nologo -v q >/dev/null
 dotnet build host/Host.csproj -nologo -v q >/dev/null

@@ -207,6 +207,8 @@ namespace StandIn.Servers
             Close();
         }
 
+        bool _dropped;
+
         void OnClientPacket(byte[] p)
         {
             if (p.Length == 0 || Ended) return;
@@ -214,7 +216,7 @@ namespace StandIn.Servers
             {
                 case 0: _me.Accel = p.Length > 1 && (p[1] & 0x10) != 0; break;
                 case 1 when p.Length >= 5: _me.A = BitConverter.ToSingle(p, 1); break;
-                case 3: EndRound("wish", null); break;
+                case 3: _dropped = true; break; // taken at the next sync, as a tick-driven server does
                 case 4: SendTcp(new byte[] { 12 }); break;
             }
         }
@@ -262,6 +264,7 @@ namespace StandIn.Servers
                 var nb = AddBot(r.Record);
                 SendTcp(Cmd(1, w => WritePlayer(w, nb)));
             }
+            if (_dropped && _step % _fps == 0) { EndRound("wish", null); return; }
             if (now >= _roundEnd) { EndRound("round", null); return; }
             if (_step++ % _fps == 0) SendSync(now); else SendTick();
         }

@@ -73,6 +73,8 @@ namespace StandIn.Servers
                     await s.ReadExactlyAsync(body);
                     string reply = Handle(Encoding.UTF8.GetString(body));
                     await s.WriteAsync(Frame(reply));
+                    // A redirect hands the client to the other lobby: it reconnects there.
+                    if (reply.Contains("\"redirect\":")) break;
                 }
             }
             catch (Exception e) when (e is IOException or EndOfStreamException or ObjectDisposedException or SocketException) { }

@@ -164,7 +164,7 @@ namespace StandIn.Servers
         public static readonly (int id, string color, int price)[] Market =
             { (1, "0,200,255", 0), (2, "255,60,60", 100), (3, "60,255,90", 250), (4, "255,200,0", 400), (5, "200,80,255", 600), (6, "255,120,200", 800), (7, "255,255,255", 1200), (8, "30,30,30", 2000) };
         public static readonly (int id, string sku, int amount)[] Bank = { (1, "credits_500", 500), (2, "credits_1200", 1200), (3, "credits_3000", 3000), (4, "credits_8000", 8000) };
-        public static readonly (int id, string title, string file, string url)[] AdList = { (1, "Stand-in ad", "banner.png", "http://cdn.example/neon/ad.html") };
+        public static readonly (int id, string title, string file, string url)[] AdList = { (1, "Stand-in ad", "banner.png", "http://cdn.example/arena/ad.html") };
 
         public JsonObject Library()
         {
@@ -172,7 +172,7 @@ namespace StandIn.Servers
             {
                 ["poolMeals"] = 300, ["poolPlayers"] = 30, ["scale"] = 1, ["minSwipeMagnitude"] = 20, ["maxSwipeMagnitude"] = 500, ["touchSensitivity"] = 5,
                 ["rotatePower"] = 2, ["continuousMagnitudeCoeff"] = 0.25, ["orbitCamHeight"] = 20, ["orbitCamDistance"] = 5, ["rearCamHeight"] = 3, ["rearCamDistance"] = 6,
-                ["physicsFps"] = PhysicsFps, ["lobbyReconnectTime"] = LobbyReconnectTime, ["vkGroupLink"] = "http://cdn.example/neon/group.html",
+                ["physicsFps"] = PhysicsFps, ["lobbyReconnectTime"] = LobbyReconnectTime, ["vkGroupLink"] = "http://cdn.example/arena/group.html",
                 ["ratePopupShowTime"] = 24, ["adPopupShowTime"] = 24, ["adPopupForNewUser"] = false, ["androidVersion"] = AndroidVersion,
                 ["tutorialDelay"] = 1, ["eatTutorialComicsDelay"] = 3, ["killTutorialComicsDelay"] = 3,
                 ["boostDurations"] = new JsonObject { ["magnet"] = BoostDurations[2], ["rock"] = BoostDurations[3], ["shield"] = BoostDurations[4], ["stealth"] = BoostDurations[5] },

@@ -1,8 +1,8 @@
 // Stand-in for DOTween (DG.Tweening): tweens and sequences that interpolate over frames, driven by
 // PluginLoop with Time.deltaTime (scaled). Autoplay, autoKill, default ease OutQuad, Duration()
 // right after Append/Insert, OnComplete replaces the earlier callback, Kill without callback, and
-// "safe mode": a tween whose target was destroyed is killed silently (inside a sequence it is
-// skipped and the sequence goes on). Sequence children capture their start value when they start.
+// "safe mode": a tween whose target was destroyed is killed silently (inside a sequence, the whole
+// sequence is killed, without its OnComplete). Sequence children capture their start value when they start.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -110,7 +110,7 @@ namespace DG.Tweening
             {
                 if (time < it.at) break;
                 if (it.callback != null) { if (!it.fired) { it.fired = true; it.callback(); } }
-                else if (it.tween is Tweener tw && tw.TargetDestroyed) it.tween.killed = true;
+                else if (it.tween is Tweener tw && tw.TargetDestroyed) { killed = true; return; }
                 else it.tween.Goto(time - it.at);
             }
             if (time >= duration) Finish();

@@ -43,7 +43,7 @@ namespace UnityEngine
             }
         }
 
-        public static string productName => "Neon";
+        public static string productName => "Arena client";
         public static string version => "1.0";
         public static string bundleIdentifier => "com.example.neon";
         public static bool isEditor => false;
