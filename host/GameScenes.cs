@@ -114,6 +114,8 @@ static class GameScenes
         B.Empty("ReflectionBox", arena).transform.localScale = new Vector3(200, 40, 200);
         foreach (var t in new[] { typeof(TextureOffseter), typeof(AnimateTiledTexture), typeof(ColorChanger) })
             B.Add(B.Add<MeshRenderer>(B.Empty(t.Name, arena)).gameObject, t);
+        arena.GetComponentInChildren<TextureOffseter>().rate = new Vector2(0, 0.01f);  // the scene's values
+        arena.GetComponentInChildren<ColorChanger>().targetColor = Color.cyan;
         var mirror = B.Add<ReflectionCamera>(B.Empty("ReflectionCamera", arena));
         B.Add<Camera>(mirror.gameObject);
         mirror.sourceCamera = Camera.main.gameObject;

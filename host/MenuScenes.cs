@@ -34,6 +34,7 @@ static class MenuScenes
         B.Live(splash);
         B.Live(B.Prefab(typeof(TutorialManager)));
         B.Live(B.Prefab(typeof(DebugCallback)));
+        B.Live(B.Prefab(typeof(DebugLogger)));
         Canvas();
         EngineHost.RegisterScene("Menu", Menu);
         RegisterViews();

@@ -214,9 +214,12 @@ namespace StandIn.Servers
             if (p.Length == 0 || Ended) return;
             switch (p[0])
             {
-                case 0: _me.Accel = p.Length > 1 && (p[1] & 0x10) != 0; break;
-                case 1 when p.Length >= 5: _me.A = BitConverter.ToSingle(p, 1); break;
-                case 3: _dropped = true; break; // taken at the next sync, as a tick-driven server does
+                case 0: _me.Accel = p.Length > 1 && (p[1] & 0x10) != 0; Lobby.Log($"game <- GPControl mask 0x{(p.Length > 1 ? p[1] : 0):X2}"); break;
+                case 1 when p.Length >= 5:
+                    float a = BitConverter.ToSingle(p, 1);
+                    if (MathF.Abs(a - _me.A) > 0.001f) Lobby.Log($"game <- GPTurn a={a:0.000} (player at {_me.X:0.00},{_me.Y:0.00})");
+                    _me.A = a; break;
+                case 3: _dropped = true; Lobby.Log("game <- GPDropServer"); break; // taken at the next sync, as a tick-driven server does
                 case 4: SendTcp(new byte[] { 12 }); break;
             }
         }

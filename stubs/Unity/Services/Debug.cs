@@ -13,7 +13,8 @@ namespace UnityEngine
         static readonly object gate = new object();
         [ThreadStatic] static bool dispatching;
 
-        public static bool isDebugBuild => true;
+        // A release build, as players run it (DebugCallback forwards to DebugLogger only there).
+        public static bool isDebugBuild => false;
 
         public static void Log(object message) => Write(LogType.Log, Text(message), null);
         public static void LogWarning(object message) => Write(LogType.Warning, Text(message), null);

@@ -1,0 +1,329 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Game;
+using Game.Actors;
+using Game.Buffs;
+using Game.Match;
+using Game.Network;
+using Game.User;
+using Game.Vfx;
+using Garmerel.Network;
+using Garmerel.Utils;
+using StandIn.Servers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Issue: a match end to end. Jobs run the program as users do (host/ as a child process), or the
+// same program in the test process (host/'s first scene and scene builders, frames in real time)
+// where the match's objects must be read; the stand-in servers answer over real sockets.
+public class MatchTests : IDisposable
+{
+    StandInServers _servers;
+    StringWriter _log;
+    readonly TextWriter _stdout = Console.Out;
+
+    public void Dispose()
+    {
+        Console.SetOut(_stdout);
+        _servers?.Dispose();
+        EngineHost.Reset();
+        if (_log != null) Fresh();
+    }
+
+    // The singletons a run leaves behind (destroyed by Reset, still held by their static fields).
+    static void Fresh()
+    {
+        foreach (var t in new[] { typeof(LocalData), typeof(NetPool) }) t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        foreach (var t in typeof(LocalData).Assembly.GetTypes().Where(t => t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(Singleton<>)))
+            t.BaseType.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        FastSingleton<GMatch>.Instance.levelController = null;
+    }
+
+    static Client Join(string nickname = "Tester", string dataDir = null)
+    {
+        var c = new Client(dataDir);
+        c.WaitFor("[Log] Market panel pages number");
+        c.Do("type _nicknameInput " + nickname);
+        c.Do("click _playBtn", "clicked");
+        c.WaitFor("Game. Udp connected.");
+        return c;
+    }
+
+    [Fact]
+    public void JoinLoadsTheLevelConnectsAndShowsTheHud()
+    {
+        using var servers = StandIns.Start();
+        using var c = Join();
+        foreach (var line in new[] { "\"api\":\"join\"", "Scene bundle is loaded : Arena", "\"api\":\"connect\"", "GameServer Init Packet" })
+            c.WaitFor(line);
+        string a = c.Screen();
+        Thread.Sleep(2100);
+        string b = c.Screen();
+        Assert.Contains("_nicknameLabel \"Tester\"", a);
+        Assert.Matches("massLabel \"\\d+g\"", a);
+        string Timer(string s) => s.Split('\n').First(l => l.Contains("levelLifetimeLabel"));
+        Assert.Matches("\"0[23]:\\d\\d\"", Timer(a));
+        Assert.True(string.CompareOrdinal(Timer(b), Timer(a)) < 0, Timer(a) + " then " + Timer(b));
+    }
+
+    // A new player (isNoob): shield, the three steps, tutorial.done, and the player leaves (wish).
+    [Fact]
+    public void TutorialStepsThenTutorialDoneAndTheMatchEnds()
+    {
+        using var servers = StandIns.Start();
+        using var c = Join();
+        c.WaitFor("Is noob : True");
+        c.WaitFor("Turn left task");
+        foreach (var (touch, next) in new[] { ("touch 100 360", "Turn right task"), ("touch 1200 360", "Acceleration task"), ("touch 1200 360 100 360", "Eat task") })
+        {
+            c.Do(touch);
+            c.WaitFor(next, 10);
+            c.Do("release");
+        }
+        c.WaitFor("\"api\":\"tutorial.done\"", 30);
+        c.WaitFor("Set exit reason : wish", 10);
+        c.WaitFor("MenuScene_OnEnter", 10, c.Output.IndexOf("Set exit reason"));
+        Assert.Equal("wish", servers.Game.Matches.Single().Reason);
+    }
+
+    // Settings popup by Escape, a toggle, Exit: GPDropServer, wish, back in the menu, no lose sound.
+    [Fact]
+    public void SettingsExitSendsDropServerAndEndsAsWish()
+    {
+        using var servers = StandIns.Start();
+        using var c = Join();
+        c.Do("key escape");
+        c.Do("wait 1");
+        string popup = c.Screen();
+        Assert.Contains("GameSettingsPopup(Clone)", popup);
+        Assert.Contains("_soundBtn [button] {onState1, onState2}", popup);
+        c.Do("click _soundBtn", "clicked");
+        c.Do("wait 1");
+        Assert.Contains("_soundBtn [button] {offState1, offState2}", c.Screen());
+        c.Do("click _exitBtn", "clicked");
+        c.WaitFor("Set exit reason : wish", 10);
+        c.WaitFor("Exit reason : wish", 10, c.Output.IndexOf("Set exit reason") + 5);
+        Assert.Equal("wish", servers.Game.Matches.Single().Reason);
+        c.Do("wait 1");
+        Assert.Matches("_mealsLabel|QuestCompletePanel", c.Screen()); // MatchStatsPanel, or the quests over it
+    }
+
+    // The round's timer: cmd 10, stats, RoundCompletePopup with the place, then RoundOverPanel.
+    [Fact]
+    public void RoundEndShowsRoundCompleteThenRoundOver()
+    {
+        using var servers = StandIns.Start("--round-seconds", "8");
+        using var c = Join();
+        c.WaitFor("Set exit reason : round", 20);
+        c.Do("wait 1");
+        string popup = c.Screen();
+        Assert.Contains("RoundCompletePopup(Clone)", popup);
+        Assert.Matches("_leaderboardLabel \"[1-6]\"", popup);
+        c.Do("click _continueBtn", "clicked");
+        c.WaitFor("Exit reason : round", 10);
+        c.Do("wait 1");
+        Assert.Matches("RoundOverPanel\\(Clone\\)[\\s\\S]*_learedboardPositionLabel \"[1-6]\"[\\s\\S]*_ratingGainedLabel \"\\+\\d+\"", c.Screen());
+    }
+
+    // The game server hangs (process stopped): four seconds without a TCP command, the alert, the menu.
+    [Fact]
+    public void SilentGameServerShowsTheAlertAndReturnsToTheMenu()
+    {
+        var servers = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Servers.dll")) { RedirectStandardOutput = true });
+        try
+        {
+            Thread.Sleep(2000);
+            using var c = Join();
+            c.WaitFor("Ping ok", 10);
+            Process.Start("kill", "-STOP " + servers.Id).WaitForExit();
+            var stopped = Stopwatch.StartNew();
+            int at = c.WaitFor("Level controller tcp timeout", 15);
+            Assert.InRange(stopped.Elapsed.TotalSeconds, 2, 8);
+            c.WaitFor("MenuScene_OnEnter", 10, at);
+            Assert.Contains("_description \"The server is not answering\"", c.Screen());
+        }
+        finally
+        {
+            Process.Start("kill", "-CONT " + servers.Id).WaitForExit();
+            servers.Kill();
+        }
+    }
+
+    // ---- in the test process: the match's own objects ----
+
+    static readonly Assembly Host = Assembly.Load("Host");
+    static Game.Level.LevelController Level => FastSingleton<GMatch>.Instance.levelController;
+
+    void StartMatch(params string[] options)
+    {
+        _log = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(_log));
+        EngineHost.Reset();
+        Fresh();
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Client.NewDataDir());
+        Host.GetType("GameScenes").GetField("_level", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        _servers = StandIns.Start(options);
+        Host.GetType("MenuScenes").GetMethod("First").Invoke(null, null);
+        Host.GetType("GameScenes").GetMethod("Register").Invoke(null, null);
+        Run(30, () => Find<Button>("_playBtn") != null && _log.ToString().Contains("Market panel pages"));
+        lock (_servers.Store.Lock) foreach (var p in _servers.Store.Players.Values) p.TutorialDone = true;
+        Find<InputField>("_nicknameInput").text = "Tester";
+        Assert.True(EngineHost.Click(Find<Button>("_playBtn")));
+        Run(30, () => FastSingleton<GMatch>.Instance.levelController?.LocalPlayer != null);
+    }
+
+    static T Find<T>(string name) where T : Component =>
+        EngineHost.Roots.SelectMany(r => r.GetComponentsInChildren<T>()).LastOrDefault(c => c.gameObject.activeInHierarchy && c.name == name);
+
+    // Frames in real time (the stand-in paces the match by the clock) until the condition holds.
+    static void Run(double seconds, Func<bool> until = null, Action each = null)
+    {
+        var clock = Stopwatch.StartNew();
+        double last = 0;
+        while (clock.Elapsed.TotalSeconds < seconds && (until == null || !until()))
+        {
+            double now = clock.Elapsed.TotalSeconds;
+            EngineHost.Frame((float)Math.Max(now - last, 0.001));
+            last = now;
+            each?.Invoke();
+            Thread.Sleep(15);
+        }
+        if (until != null) Assert.True(until(), "condition not reached in " + seconds + " s");
+    }
+
+    // Holding the left zone turns the player: GPTurn goes out and the synced position bends to -x
+    // (the start runs straight along +z); two fingers send GPControl 0x10, lifting them 0x00.
+    [Fact]
+    public void SideZonesTurnThePlayerAndTwoFingersAccelerate()
+    {
+        StartMatch();
+        var me = Level.LocalPlayer;
+        Run(1);
+        var p0 = me.transform.position;
+        EngineHost.SetTouches(new Vector2(100, 360));
+        Run(0.75);
+        EngineHost.SetTouches();
+        Run(2);
+        var p1 = me.transform.position;
+        Assert.True(me.TargetYAngle < -45, "yaw " + me.TargetYAngle);
+        Assert.True(p1.x < p0.x - 2 && Math.Abs(p0.x) < 0.5, $"{p0} then {p1}");
+        Assert.Contains("game <- GPTurn", _log.ToString());
+        EngineHost.SetTouches(new Vector2(1200, 360), new Vector2(100, 360));
+        Run(5, () => _log.ToString().Contains("GPControl mask 0x10"));
+        EngineHost.SetTouches();
+        Run(5, () => _log.ToString().LastIndexOf("GPControl mask 0x00") > _log.ToString().IndexOf("GPControl mask 0x10"));
+    }
+
+    // The start's line of meals (magnet, shield, spikes, stealth, mass between energy ones): the
+    // HUD mass rises, each boost shows its panel and the player carries its effect; the magnet
+    // pulls meals with a beam; the stealth material is on the ball while stealthed; effects end.
+    [Fact]
+    public void MealsRaiseTheMassAndEachBoostIsShownAndCarried()
+    {
+        StartMatch("--bots", "0", "--meals", "10");
+        var me = Level.LocalPlayer;
+        var ui = Level.uiGameController;
+        var labels = new HashSet<string>();
+        var buffs = new HashSet<EBuff>();
+        bool beam = false, stealthMaterial = false;
+        var renderer = me.ball.GetComponent<MeshRenderer>();
+        Run(7, null, () =>
+        {
+            if (ui.boostsPanel.activeSelf) labels.Add(ui.boostLabel.text + " " + (ui.boostTimeImage.fillAmount < 1));
+            buffs.Add(me.CurrentBuff);
+            beam |= EngineHost.Roots.Any(r => r.activeSelf && r.GetComponent<MagnetBeamFx>() is { } fx && fx.beam.gameObject.activeSelf);
+            stealthMaterial |= me.CurrentBuff == EBuff.Stealth && renderer.material.name.Contains("stealth", StringComparison.OrdinalIgnoreCase);
+        });
+        Assert.True(int.Parse(ui.massLabel.text.TrimEnd('g')) > 50, ui.massLabel.text);
+        Assert.Subset(buffs, new HashSet<EBuff> { EBuff.Magnet, EBuff.Shield, EBuff.Spikes, EBuff.Stealth, EBuff.Mass });
+        foreach (var name in new[] { "MAGNET True", "SHIELD True", "SPIKES True", "STEALTH True", "GIRIA True" })
+            Assert.Contains(name, labels);
+        Assert.True(beam && stealthMaterial);
+        Run(10);
+        Assert.False(ui.boostsPanel.activeSelf);
+        Assert.Equal("", string.Join(",", me.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b is IBuffEffect<Player> and not StealthEffect && b.gameObject.activeSelf).Select(b => b.name)));
+        Assert.DoesNotContain("stealth", renderer.material.name, StringComparison.OrdinalIgnoreCase);
+    }
+
+    // ---- the rules the match rests on, fed as packets with the GP* layouts ----
+
+    static void Cmd(params object[] fields)
+    {
+        var ms = new MemoryStream();
+        var w = new BinaryWriter(ms);
+        foreach (var f in fields)
+            switch (f)
+            {
+                case byte b: w.Write(b); break;
+                case sbyte s: w.Write(s); break;
+                case ushort u: w.Write(u); break;
+                case uint u: w.Write(u); break;
+                case float x: w.Write(x); break;
+            }
+        var p = NetPool.Instance.CreatePacket();
+        p.LittleEndian = true;
+        p.WriteBytes(ms.ToArray());
+        p.Position = 0;
+        Level.ExecuteCmd(p, EPacketType.Udp);
+    }
+
+    // Sync (7) and tick (8) share one counter: a packet not newer than the last is dropped whole;
+    // a tick's deltas f(v) = sign·(|v|/126)²·1.1 go onto the last synced end, with y and z swapped.
+    [Fact]
+    public void StaleSyncAndTickAreDroppedAndTickDeltasAddToTheLastSyncedEnd()
+    {
+        StartMatch();
+        var me = Level.LocalPlayer;
+        Cmd((byte)7, 1_000_000u, 60_000u, (byte)1, (sbyte)(me.data.id | 0x80), 5f, 6f, 0.5f);
+        Assert.Equal(new Vector3(5, 0.5f, 6), me.SyncEndPos);
+        Cmd((byte)8, 1_000_001u, (byte)1, (sbyte)me.data.id, (sbyte)126, (sbyte)-63, (sbyte)0);
+        Assert.Equal(6.1f, me.SyncEndPos.x, 4);
+        Assert.Equal(6f - 0.275f, me.SyncEndPos.z, 4);
+        Cmd((byte)7, 1_000_001u, 1000u, (byte)1, (sbyte)me.data.id, 0f, 0f, 0f);
+        Cmd((byte)8, 999u, (byte)1, (sbyte)me.data.id, (sbyte)126, (sbyte)126, (sbyte)126);
+        Assert.Equal(6.1f, me.SyncEndPos.x, 4);
+        Assert.Equal(1, LocalData.Instance.ArenaLifeTime.Minute);
+    }
+
+    // cmd 11 shows sparks and the clash sound only when |r1 + r2 − distance| < 1 (balls just
+    // touching; apart or deeply overlapping gives nothing).
+    [Fact]
+    public void CollisionSparksOnlyWhenTheSurfacesAreWithinOneUnit()
+    {
+        StartMatch();
+        var me = Level.LocalPlayer;
+        var other = EngineHost.Roots.Select(r => r.GetComponent<Player>()).First(p => p != null && p != me && p.gameObject.activeSelf);
+        int Sparks() => EngineHost.Roots.Sum(r => r.GetComponentsInChildren<ParticleSystem>().Count(s => s.gameObject.activeInHierarchy));
+        var sfx = Game.Managers.AudioManager.Instance.sfxSource;
+        foreach (var (gap, shown) in new[] { (0.9f, true), (-0.5f, true), (1.1f, false), (3f, false) })
+        {
+            Run(0.7);
+            int before = Sparks();
+            sfx.clip = null;
+            float sum = (me.transform.localScale.x + other.transform.localScale.x) / 2;
+            other.transform.position = me.transform.position + new Vector3(sum + gap, 0, 0);
+            Cmd((byte)11, (sbyte)me.data.id, (sbyte)other.data.id);
+            Assert.Equal((shown, shown), (Sparks() > before, sfx.clip?.name == "clash_balls"));
+        }
+    }
+
+    // The place stored for the result is the local player's rank by mass in the leaderboard.
+    [Fact]
+    public void ResultPlaceIsTheRankByMassInTheLeaderboard()
+    {
+        StartMatch();
+        Run(2.5);
+        var players = EngineHost.Roots.Select(r => r.GetComponent<Player>()).Where(p => p != null && p.gameObject.activeSelf).ToList();
+        var me = Level.LocalPlayer;
+        foreach (var p in players) Cmd((byte)5, (sbyte)p.data.id, p == me ? 2.5f : 1f + p.data.id, 1f);
+        Cmd((byte)10);
+        Run(10, () => _log.ToString().Contains("Set exit reason"));
+        Assert.Equal(players.Count, LocalData.Instance.LastGameLeaderboardPosition);
+    }
+}
