@@ -22,7 +22,7 @@ static class GameScenes
         EngineHost.RegisterScene("Arena", Arena);
     }
 
-    static GameObject _level;
+    internal static GameObject _level;
 
     static void Game()
     {

@@ -13,6 +13,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 static class Program
 {
     static readonly ConcurrentQueue<string> Lines = new();
@@ -42,7 +44,7 @@ static class Program
         }
     }
 
-    static bool Command(string line)
+    internal static bool Command(string line)
     {
         if (line.Length == 0 || line.StartsWith('#')) return true;
         Console.WriteLine("> " + line);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -13,34 +12,12 @@ using Garmerel.Log;
 using Garmerel.Native.Crossplatform;
 using UnityEngine;
 using Xunit;
+using static InProcess;
 
 // Issue 7: debug, logging and the components that no code adds. The upload needs this machine to
 // trust the stand-in's certificate (stubs/hosts.sh --trust with the default cert path).
 public class DebugTests
 {
-    static string FreshData()
-    {
-        string dir = Client.NewDataDir();
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
-        return dir;
-    }
-
-    static void Pump(Func<bool> until, double seconds)
-    {
-        var end = DateTime.UtcNow.AddSeconds(seconds);
-        while (!until() && DateTime.UtcNow < end) { EngineHost.Frame(1f / 60); Thread.Sleep(15); }
-    }
-
-    static T[] All<T>() where T : Component => EngineHost.Roots.SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
-
-    static void Play(Client c)
-    {
-        c.WaitFor("[Log] Market panel pages number");
-        c.Do("type _nicknameInput Tester");
-        c.Do("click _playBtn", "clicked");
-        c.WaitFor("Game. Udp connected.");
-    }
-
     // A launch of the first scene's logging part: DebugCallback hands errors to DebugLogger, whose
     // Start sends what earlier launches left in error.log.
     static void Launch()
@@ -55,7 +32,7 @@ public class DebugTests
     public void AnErrorReachesTheLogEndpointOnceWithTheDeviceData()
     {
         using var servers = StandIns.Start("--reports", Client.NewDataDir());
-        string sentLog = Path.Combine(FreshData(), "Log", "server.log");
+        string sentLog = Path.Combine(InProcess.Clear(), "Log", "server.log");
         DeviceInfo.Init();
         SharedPrefs.Init();
         JsonNode[] Sent(string text) => servers.Http.Reports.ToArray().Select(r => JsonNode.Parse(r.Fields["data"]))
@@ -64,7 +41,7 @@ public class DebugTests
         Debug.LogError("Boom in the arena");
         Assert.Empty(servers.Http.Reports);
         Launch();
-        Pump(() => File.ReadAllText(sentLog).Contains("Boom"), 15);  // a sent error is recorded once its answer came
+        Until(() => File.ReadAllText(sentLog).Contains("Boom"), 15);  // a sent error is recorded once its answer came
         var report = Assert.Single(Sent("Boom"))["data"];
         Assert.Equal("Error : Boom in the arena", (string)report["mobile"]["error"]["message"]);
         Assert.Equal(DeviceInfo.BundleVersion, (string)report["mobile"]["error"]["build_version"]);
@@ -74,7 +51,7 @@ public class DebugTests
         // The same error again: the next launch sends only the logger's own new line, not it.
         Debug.LogError("Boom in the arena");
         Launch();
-        Pump(() => Sent("Debug logger : OK").Length == 1, 15);
+        Until(() => Sent("Debug logger : OK").Length == 1, 15);
         Assert.Single(Sent("Debug logger : OK"));
         Assert.Single(Sent("Boom"));
         EngineHost.Reset();
@@ -88,7 +65,7 @@ public class DebugTests
         using (var c = new Client()) { c.WaitFor("MenuScene_OnEnter"); log = Path.Combine(c.DataDir, "Logs"); }
         string html = File.ReadAllText(Assert.Single(Directory.GetFiles(log)));
         Assert.Contains("<font color=\"3333ff\"><b>[MESSAGE]</b><br>MenuScene_OnEnter<font>", html);
-        string dir = FreshData();
+        string dir = InProcess.Clear();
         FileAutologger.Instance.Start();
         Debug.LogWarning("a warning");
         Debug.LogError("an error");
@@ -103,8 +80,7 @@ public class DebugTests
     public void TheDebugHudShowsEachFigureWhileAMatchRuns()
     {
         using var servers = StandIns.Start();
-        using var c = new Client();
-        Play(c);
+        using var c = Client.Joined();
         int at = c.WaitFor("Ping ok");
         c.WaitFor("Ping ok", 10, at + 1);
         string screen = c.Screen();
@@ -122,18 +98,12 @@ public class DebugTests
     public void TheSceneComponentsRunWhileAMatchRuns()
     {
         using var servers = StandIns.Start();
-        FreshData();
-        EngineHost.Reset();
-        var host = Assembly.Load("Host");
-        object Call(string type, string method, params object[] args) =>
-            host.GetType(type).GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, args);
-        Call("MenuScenes", "First");
-        Call("GameScenes", "Register");
-        Pump(() => All<UnityEngine.UI.Button>().Any(b => b.name == "_playBtn" && b.gameObject.activeInHierarchy), 20);
-        Call("Program", "Command", "type _nicknameInput Tester");
-        Call("Program", "Command", "click _playBtn");
-        Pump(() => All<ReflectionCamera>().Length > 0 && All<LookAtCamera>().Any(l => l.gameObject.activeInHierarchy), 20);
-        Pump(() => false, 1);
+        InProcess.Start();
+        Until(() => Find<UnityEngine.UI.InputField>("_nicknameInput") != null);
+        Find<UnityEngine.UI.InputField>("_nicknameInput").text = "Tester";
+        Press("_playBtn");
+        Until(() => All<ReflectionCamera>().Length > 0 && All<LookAtCamera>().Any(l => l.gameObject.activeInHierarchy));
+        Run(1);
         var cam = Camera.main.transform;
         var mirror = Assert.Single(All<ReflectionCamera>()).transform;
         Assert.Equal(new Vector3(cam.position.x, 10 - cam.position.y, cam.position.z), mirror.position);
@@ -147,7 +117,7 @@ public class DebugTests
         var cells = new System.Collections.Generic.HashSet<Vector2>();
         var changer = All<ColorChanger>().Single();
         changer.InvokeUpdateColor(0.3f);
-        Pump(() => !cells.Add(tiles.GetTextureOffset("_MainTex")) && cells.Count == 4, 2);
+        Until(() => !cells.Add(tiles.GetTextureOffset("_MainTex")) && cells.Count == 4, 2);
         Assert.True(offseter.GetTextureOffset("_MainTex").y > scroll.y);
         Assert.Equal(4, cells.Count);
         var block = new MaterialPropertyBlock();
@@ -156,19 +126,16 @@ public class DebugTests
         // A drag of finger 0 moves the debug HUD by the pointer delta.
         var hud = All<HUDNode>().Single().transform;
         var before = hud.position;
-        Call("Program", "Command", "touch 100 100");
-        Call("Program", "Command", "move 160 130");
-        Call("Program", "Command", "release");
+        foreach (var command in new[] { "touch 100 100", "move 160 130", "release" }) Program.Command(command);
         Assert.Equal(before + new Vector3(60, 30, 0), hud.position);
-        EngineHost.Reset();
+        InProcess.Clear();
     }
 
     [Fact]
     public void DlcManagerKeepsLoadedBundlesUntilUnloadAndTheDiskCacheUntilCleaned()
     {
         using var servers = StandIns.Start();
-        FreshData();
-        EngineHost.Reset();
+        InProcess.Clear();
         var runner = EngineHost.Placeholder<HUDNode>("Runner");
         string url = "http://dw.game-server.example/neon/" + servers.Store.BundleFile;
         int Fetches() => servers.Http.Requests.Count(r => r.EndsWith(servers.Store.BundleFile));
@@ -176,7 +143,7 @@ public class DebugTests
         {
             bool? ok = null;
             runner.StartCoroutine(DLCManager.DownloadAllAssetBundle(url, 0, 0, r => ok = r));
-            Pump(() => ok != null, 10);
+            Until(() => ok != null, 10);
             return ok == true;
         }
         Assert.True(Load());
@@ -199,7 +166,7 @@ public class DebugTests
     [Fact]
     public void FileManagerGuardsMissingAndExistingFiles()
     {
-        string f = Path.Combine(FreshData(), "sub", "a.txt");
+        string f = Path.Combine(InProcess.Clear(), "sub", "a.txt");
         FileManager.CreateFile(f);
         Assert.Equal("File already exists", Assert.Throws<Exception>(() => FileManager.CreateFile(f)).Message);
         FileManager.AppendFileContents(f, "b");
@@ -235,7 +202,7 @@ public class DebugTests
     [Fact]
     public void SharedPrefsKeepsTheIdNativeAndFallsBackToPlayerPrefs()
     {
-        string dir = FreshData(), id = SharedPrefs.UniqueId;
+        string dir = InProcess.Clear(), id = SharedPrefs.UniqueId;
         SharedPrefs.Init();
         SharedPrefs.Save("/Garmerel", SharedPrefs.FILE_NAME, " p-42\n");
         SharedPrefs.Save("/Garmerel", SharedPrefs.FILE_NAME, "");

@@ -1,9 +1,24 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using Game.Fsms;
+using Game.Managers;
+using Game.Match;
+using Game.Network.RuntimeData;
+using Game.User;
+using Garmerel.Bundles;
+using Garmerel.Native.Crossplatform;
+using Garmerel.Network;
+using Garmerel.Utils;
+using Lean;
 using StandIn.Servers;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Runs the program as its users run it: the example start (host/) as a child process fed typed
@@ -28,6 +43,17 @@ public sealed class Client : IDisposable
 		_process.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (_output) _output.AppendLine(e.Data); };
 		_process.BeginOutputReadLine();
 		_process.BeginErrorReadLine();
+	}
+
+	/// <summary>A client that typed a nickname, pressed Play and is in a match.</summary>
+	public static Client Joined()
+	{
+		var c = new Client();
+		c.WaitFor("[Log] Market panel pages number");
+		c.Do("type _nicknameInput Tester");
+		c.Do("click _playBtn", "clicked");
+		c.WaitFor("Game. Udp connected.");
+		return c;
 	}
 
 	public static string NewDataDir() => Directory.CreateTempSubdirectory("arena-client-").FullName;
@@ -82,4 +108,83 @@ public static class StandIns
 {
 	/// <summary>The stand-in servers with the given command-line options.</summary>
 	public static StandInServers Start(params string[] options) => StandInServers.Start(Options.Parse(options));
+}
+
+// The program in the test process, as Host.dll starts it: host/'s first scene and game scenes,
+// frames run here in real time. Start clears what a process start would find empty.
+public static class InProcess
+{
+	static readonly string Prod = GameFsm.HOST_PROD;
+	const BindingFlags Statics = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
+
+	/// <summary>A fresh data folder, an empty engine and the static state src/, the stand-ins and host/ keep.</summary>
+	public static string Clear()
+	{
+		string dir = Client.NewDataDir();
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+		EngineHost.Reset();
+		if (Get<FileAutologger>(typeof(FileAutologger), "_instance") is { } logger) // each start logs to its own file alone
+			Application.logMessageReceived -= (Application.LogCallback)Delegate.CreateDelegate(typeof(Application.LogCallback), logger, "WriteToFile");
+		foreach (var t in typeof(LocalData).Assembly.GetTypes().Where(t => t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(Singleton<>)))
+			Set(t.BaseType, "_instance", null);
+		foreach (var t in new[] { typeof(LocalData), typeof(NetPool), typeof(FileAutologger) }) Set(t, "_instance", null);
+		foreach (var f in "_storeController _storeExtensionProvider".Split(' ')) Set(typeof(PurchaserManager), f, null);
+		foreach (var t in new[] { typeof(SharedPrefs), typeof(DeviceInfo) }) Set(t, "javaClass", null);
+		Set(typeof(SharedPrefs), "_uniqueId", "");
+		Set(typeof(DeviceInfo), "_prevTimestamp", 0);
+		DebugCallback.debugCallback = null;
+		foreach (var f in typeof(EventManager).GetFields(Statics).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType))) f.SetValue(null, null);
+		foreach (var f in typeof(RemoteMutableData).GetFields(Statics)) f.SetValue(null, Activator.CreateInstance(f.FieldType));
+		var events = Get<Queue<Action>>(typeof(NetConnection), "_events");
+		lock (events) events.Clear();
+		Get<System.Collections.IDictionary>(typeof(DLCManager), "assetBundleRefs").Clear();
+		FastSingleton<GMatch>.Instance.levelController = null;
+		GameFsm.HOST_PROD = Prod;
+		LeanTouch.Instance = null;
+		LeanTouch.OnFingerDown = LeanTouch.OnFingerSet = LeanTouch.OnFingerUp = LeanTouch.OnFingerSwipe = null;
+		GameScenes._level = null;
+		return dir;
+	}
+
+	/// <summary>Clear, then host/'s first scene with the game scenes registered.</summary>
+	public static string Start()
+	{
+		string dir = Clear();
+		MenuScenes.First();
+		GameScenes.Register();
+		return dir;
+	}
+
+	static void Set(Type t, string field, object value) => t.GetField(field, Statics).SetValue(null, value);
+	static T Get<T>(Type t, string field) => (T)t.GetField(field, Statics).GetValue(null);
+
+	/// <summary>Frames in real time (the stand-ins pace by the clock) until done holds, or fails; with no condition, for the seconds.</summary>
+	public static void Until(Func<bool> done, double seconds = 30, Action each = null)
+	{
+		var clock = Stopwatch.StartNew();
+		double last = 0;
+		while (clock.Elapsed.TotalSeconds < seconds && (done == null || !done()))
+		{
+			double now = clock.Elapsed.TotalSeconds;
+			EngineHost.Frame((float)Math.Clamp(now - last, 0.001, 0.1));
+			last = now;
+			each?.Invoke();
+			Thread.Sleep(15);
+		}
+		if (done != null) Assert.True(done(), "condition not reached in " + seconds + " s");
+	}
+
+	public static void Run(double seconds, Action each = null) => Until(null, seconds, each);
+
+	public static T[] All<T>() where T : Component => EngineHost.Roots.SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
+
+	/// <summary>The last active component of that name (drawn on top).</summary>
+	public static T Find<T>(string name) where T : Component => All<T>().LastOrDefault(c => c.gameObject.activeInHierarchy && c.name == name);
+
+	/// <summary>Waits for the button to be active and interactable, then clicks it.</summary>
+	public static void Press(string name)
+	{
+		Until(() => Find<Button>(name) is { interactable: true });
+		Assert.True(EngineHost.Click(Find<Button>(name)));
+	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Game;
 using Game.Actors;
@@ -18,6 +17,7 @@ using StandIn.Servers;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static InProcess;
 
 // Issue: a match end to end. Jobs run the program as users do (host/ as a child process), or the
 // same program in the test process (host/'s first scene and scene builders, frames in real time)
@@ -32,34 +32,14 @@ public class MatchTests : IDisposable
     {
         Console.SetOut(_stdout);
         _servers?.Dispose();
-        EngineHost.Reset();
-        if (_log != null) Fresh();
-    }
-
-    // The singletons a run leaves behind (destroyed by Reset, still held by their static fields).
-    static void Fresh()
-    {
-        foreach (var t in new[] { typeof(LocalData), typeof(NetPool) }) t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        foreach (var t in typeof(LocalData).Assembly.GetTypes().Where(t => t.BaseType is { IsGenericType: true } b && b.GetGenericTypeDefinition() == typeof(Singleton<>)))
-            t.BaseType.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        FastSingleton<GMatch>.Instance.levelController = null;
-    }
-
-    static Client Join(string nickname = "Tester", string dataDir = null)
-    {
-        var c = new Client(dataDir);
-        c.WaitFor("[Log] Market panel pages number");
-        c.Do("type _nicknameInput " + nickname);
-        c.Do("click _playBtn", "clicked");
-        c.WaitFor("Game. Udp connected.");
-        return c;
+        if (_log != null) InProcess.Clear();
     }
 
     [Fact]
     public void JoinLoadsTheLevelConnectsAndShowsTheHud()
     {
         using var servers = StandIns.Start();
-        using var c = Join();
+        using var c = Client.Joined();
         foreach (var line in new[] { "\"api\":\"join\"", "Scene bundle is loaded : Arena", "\"api\":\"connect\"", "GameServer Init Packet" })
             c.WaitFor(line);
         string a = c.Screen();
@@ -77,7 +57,7 @@ public class MatchTests : IDisposable
     public void TutorialStepsThenTutorialDoneAndTheMatchEnds()
     {
         using var servers = StandIns.Start();
-        using var c = Join();
+        using var c = Client.Joined();
         c.WaitFor("Is noob : True");
         c.WaitFor("Turn left task");
         foreach (var (touch, next) in new[] { ("touch 100 360", "Turn right task"), ("touch 1200 360", "Acceleration task"), ("touch 1200 360 100 360", "Eat task") })
@@ -97,7 +77,7 @@ public class MatchTests : IDisposable
     public void SettingsExitSendsDropServerAndEndsAsWish()
     {
         using var servers = StandIns.Start();
-        using var c = Join();
+        using var c = Client.Joined();
         c.Do("key escape");
         c.Do("wait 1");
         string popup = c.Screen();
@@ -119,7 +99,7 @@ public class MatchTests : IDisposable
     public void RoundEndShowsRoundCompleteThenRoundOver()
     {
         using var servers = StandIns.Start("--round-seconds", "8");
-        using var c = Join();
+        using var c = Client.Joined();
         c.WaitFor("Set exit reason : round", 20);
         c.Do("wait 1");
         string popup = c.Screen();
@@ -139,7 +119,7 @@ public class MatchTests : IDisposable
         try
         {
             Thread.Sleep(2000);
-            using var c = Join();
+            using var c = Client.Joined();
             c.WaitFor("Ping ok", 10);
             Process.Start("kill", "-STOP " + servers.Id).WaitForExit();
             var stopped = Stopwatch.StartNew();
@@ -157,44 +137,19 @@ public class MatchTests : IDisposable
 
     // ---- in the test process: the match's own objects ----
 
-    static readonly Assembly Host = Assembly.Load("Host");
     static Game.Level.LevelController Level => FastSingleton<GMatch>.Instance.levelController;
 
     void StartMatch(params string[] options)
     {
         _log = new StringWriter();
         Console.SetOut(TextWriter.Synchronized(_log));
-        EngineHost.Reset();
-        Fresh();
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Client.NewDataDir());
-        Host.GetType("GameScenes").GetField("_level", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         _servers = StandIns.Start(options);
-        Host.GetType("MenuScenes").GetMethod("First").Invoke(null, null);
-        Host.GetType("GameScenes").GetMethod("Register").Invoke(null, null);
-        Run(30, () => Find<Button>("_playBtn") != null && _log.ToString().Contains("Market panel pages"));
+        InProcess.Start();
+        Until(() => Find<Button>("_playBtn") != null && _log.ToString().Contains("Market panel pages"));
         lock (_servers.Store.Lock) foreach (var p in _servers.Store.Players.Values) p.TutorialDone = true;
         Find<InputField>("_nicknameInput").text = "Tester";
-        Assert.True(EngineHost.Click(Find<Button>("_playBtn")));
-        Run(30, () => FastSingleton<GMatch>.Instance.levelController?.LocalPlayer != null);
-    }
-
-    static T Find<T>(string name) where T : Component =>
-        EngineHost.Roots.SelectMany(r => r.GetComponentsInChildren<T>()).LastOrDefault(c => c.gameObject.activeInHierarchy && c.name == name);
-
-    // Frames in real time (the stand-in paces the match by the clock) until the condition holds.
-    static void Run(double seconds, Func<bool> until = null, Action each = null)
-    {
-        var clock = Stopwatch.StartNew();
-        double last = 0;
-        while (clock.Elapsed.TotalSeconds < seconds && (until == null || !until()))
-        {
-            double now = clock.Elapsed.TotalSeconds;
-            EngineHost.Frame((float)Math.Max(now - last, 0.001));
-            last = now;
-            each?.Invoke();
-            Thread.Sleep(15);
-        }
-        if (until != null) Assert.True(until(), "condition not reached in " + seconds + " s");
+        Press("_playBtn");
+        Until(() => Level?.LocalPlayer != null);
     }
 
     // Holding the left zone turns the player: GPTurn goes out and the synced position bends to -x
@@ -215,9 +170,9 @@ public class MatchTests : IDisposable
         Assert.True(p1.x < p0.x - 2 && Math.Abs(p0.x) < 0.5, $"{p0} then {p1}");
         Assert.Contains("game <- GPTurn", _log.ToString());
         EngineHost.SetTouches(new Vector2(1200, 360), new Vector2(100, 360));
-        Run(5, () => _log.ToString().Contains("GPControl mask 0x10"));
+        Until(() => _log.ToString().Contains("GPControl mask 0x10"), 5);
         EngineHost.SetTouches();
-        Run(5, () => _log.ToString().LastIndexOf("GPControl mask 0x00") > _log.ToString().IndexOf("GPControl mask 0x10"));
+        Until(() => _log.ToString().LastIndexOf("GPControl mask 0x00") > _log.ToString().IndexOf("GPControl mask 0x10"), 5);
     }
 
     // The start's line of meals (magnet, shield, spikes, stealth, mass between energy ones): the
@@ -233,7 +188,7 @@ public class MatchTests : IDisposable
         var buffs = new HashSet<EBuff>();
         bool beam = false, stealthMaterial = false;
         var renderer = me.ball.GetComponent<MeshRenderer>();
-        Run(7, null, () =>
+        Run(7, () =>
         {
             if (ui.boostsPanel.activeSelf) labels.Add(ui.boostLabel.text + " " + (ui.boostTimeImage.fillAmount < 1));
             buffs.Add(me.CurrentBuff);
@@ -323,7 +278,7 @@ public class MatchTests : IDisposable
         var me = Level.LocalPlayer;
         foreach (var p in players) Cmd((byte)5, (sbyte)p.data.id, p == me ? 2.5f : 1f + p.data.id, 1f);
         Cmd((byte)10);
-        Run(10, () => _log.ToString().Contains("Set exit reason"));
+        Until(() => _log.ToString().Contains("Set exit reason"), 10);
         Assert.Equal(players.Count, LocalData.Instance.LastGameLeaderboardPosition);
     }
 }

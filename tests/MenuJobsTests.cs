@@ -1,14 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using Game.User;
 using StandIn.Servers;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
+using static InProcess;
 
 // Issue: the menu's jobs, end to end (typed commands to the program; the paid purchase in-process).
 public class MenuJobsTests
@@ -26,6 +25,31 @@ public class MenuJobsTests
 		int from = c.Output.Length;
 		c.Do($"click {name}\nwait {wait}\nwait 0", "clicked");
 		c.WaitFor("> wait 0", wait + 10, from);
+	}
+
+	static void Play(Client c)
+	{
+		c.Send("type _nicknameInput Ann");
+		Click(c, "_playBtn");
+	}
+
+	// A match left by its settings popup (Escape, then Exit).
+	static void PlayAndLeave(Client c)
+	{
+		Play(c);
+		c.WaitFor("GameServer Init Packet");
+		c.Do("wait 2\nkey escape\nwait 1");
+		Click(c, "_exitBtn");
+	}
+
+	// A round that ends on the timer, past its RoundCompletePopup.
+	static void PlayARound(Client c)
+	{
+		Play(c);
+		c.WaitFor("Set exit reason : round", 30);
+		c.Do("wait 1");
+		Click(c, "_continueBtn", 3);
+		c.WaitFor("Exit reason : round");
 	}
 
 	static PlayerRecord Me(StandInServers s) { lock (s.Store.Lock) return s.Store.Players.Values.Single(p => !p.IsBot); }
@@ -105,19 +129,13 @@ public class MenuJobsTests
 	[Fact]
 	public void PaidPurchaseIsValidatedReportedAndCredited()
 	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Client.NewDataDir());
-		EngineHost.Reset();
-		typeof(LocalData).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		using var servers = StandIns.Start();
-		typeof(PointerWire).Assembly.GetType("MenuScenes").GetMethod("First").Invoke(null, null);
-		Button Find(string name) => EngineHost.Roots.SelectMany(r => r.GetComponentsInChildren<Button>())
-			.LastOrDefault(b => b.gameObject.activeInHierarchy && b.name == name && b.interactable);
-		void Until(Func<bool> done) { for (int i = 0; i < 1500 && !done(); i++) { EngineHost.Frame(1 / 60f); Thread.Sleep(4); } Assert.True(done()); }
-		void Press(string name) { Until(() => Find(name) != null); Assert.True(EngineHost.Click(Find(name))); for (int i = 0; i < 60; i++) EngineHost.Frame(1 / 60f); }
-		Until(() => Find("_playBtn") != null && PurchaserManager.Instance.StoreController != null);
+		InProcess.Start();
+		Until(() => Find<Button>("_playBtn") != null && PurchaserManager.Instance.StoreController != null);
 		int before = LocalData.Instance.SoftCurrency;
 		Press("MONEY");
-		var item = EngineHost.Roots.SelectMany(r => r.GetComponentsInChildren<UIBankItem>()).First(i => i.name == "BankItem3");
+		Run(1);
+		var item = Find<UIBankItem>("BankItem3");
 		Assert.True(EngineHost.Click(item.transform.Find("_selectBtn").GetComponent<Button>()));
 		StandInStore.PayNextPurchase();
 		Assert.True(EngineHost.Click(item.transform.Find("_buyBtn").GetComponent<Button>()));
@@ -128,7 +146,7 @@ public class MenuJobsTests
 		Assert.Contains("\"bankId\":\"3\"", report);
 		Assert.Contains("\"sku\":\"credits_3000\"", report);
 		Assert.Equal(before + 3000, Me(servers).Credits);
-		EngineHost.Reset();
+		InProcess.Clear();
 	}
 
 	[Fact]
@@ -212,8 +230,7 @@ public class MenuJobsTests
 		using var c = Menu();
 		Click(c, "_playBtn");
 		Assert.DoesNotContain("\"api\":\"join\"", c.Output);
-		c.Send("type _nicknameInput Ann");
-		Click(c, "_playBtn");
+		Play(c);
 		c.WaitFor("\"api\":\"join\"");
 		Assert.Contains("\"nickname\":\"Ann\"", c.Output);
 		Assert.Contains("\"nickname\": \"Ann\"", File.ReadAllText(Path.Combine(c.DataDir, "prefs.json")));
@@ -227,11 +244,7 @@ public class MenuJobsTests
 		using var c = Menu();
 		int total;
 		lock (servers.Store.Lock) { foreach (var q in Me(servers).Quests) q.Current = q.Target; total = Me(servers).Quests.Sum(q => q.Drop); }
-		c.Send("type _nicknameInput Ann");
-		Click(c, "_playBtn");
-		c.WaitFor("GameServer Init Packet");
-		c.Do("wait 2\nkey escape\nwait 1");
-		Click(c, "_exitBtn");
+		PlayAndLeave(c);
 		c.WaitFor("Exit reason : wish");
 		c.Do("wait 1.5");
 		string panel = c.Screen();
@@ -250,12 +263,7 @@ public class MenuJobsTests
 	{
 		using var servers = StandIns.Start("--round-seconds", "8");
 		using var c = Menu();
-		c.Send("type _nicknameInput Ann");
-		Click(c, "_playBtn");
-		c.WaitFor("Set exit reason : round", 30);
-		c.Do("wait 1");
-		Click(c, "_continueBtn", 3);
-		c.WaitFor("Exit reason : round");
+		PlayARound(c);
 		c.Do("wait 1");
 		string round = c.Screen();
 		Assert.Contains("RoundOverPanel", round);
@@ -272,12 +280,7 @@ public class MenuJobsTests
 	{
 		using var servers = StandIns.Start("--round-seconds", "8");
 		using var c = Menu();
-		c.Send("type _nicknameInput Ann");
-		Click(c, "_playBtn");
-		c.WaitFor("Set exit reason : round", 30);
-		c.Do("wait 1");
-		Click(c, "_continueBtn", 3);
-		c.WaitFor("Exit reason : round");
+		PlayARound(c);
 		int from = c.Output.Length;
 		Click(c, "RoundOverPanel(Clone)/_playBtn");
 		c.WaitFor("\"api\":\"join\"", 10, from);
@@ -290,11 +293,7 @@ public class MenuJobsTests
 		using var servers = StandIns.Start();
 		using var c = Menu();
 		lock (servers.Store.Lock) Me(servers).TutorialDone = true;
-		c.Send("type _nicknameInput Ann");
-		Click(c, "_playBtn");
-		c.WaitFor("GameServer Init Packet");
-		c.Do("wait 2\nkey escape\nwait 1");
-		Click(c, "_exitBtn");
+		PlayAndLeave(c);
 		c.WaitFor("\"action\":\"view\"");
 		Assert.True(File.Exists(Path.Combine(c.DataDir, "adForgeBanner.png")));
 		c.Do("wait 1");

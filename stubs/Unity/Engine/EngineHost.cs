@@ -61,7 +61,9 @@ namespace UnityEngine
         public static void Reset()
         {
             pendingLoads.Clear();
-            foreach (var g in objects.ToArray()) if (g.transform.parentInternal == null) DestroyNow(g);
+            // An OnDestroy may create objects (a singleton asked for again): those go too.
+            for (int pass = 0; pass < 4 && objects.Count > 0; pass++)
+                foreach (var g in objects.ToArray()) if (g.transform.parentInternal == null) DestroyNow(g);
             objects.Clear(); behaviours.Clear(); routines.Clear(); pendingDestroy.Clear();
             scenes.Clear(); resources.Clear();
             Input.Clear(); Time.Clear(); Camera.all.Clear();
