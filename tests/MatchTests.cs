@@ -26,6 +26,8 @@ public class MatchTests : IDisposable
 {
     StandInServers _servers;
     StringWriter _log;
+    bool _noob;
+    string Log => _log.ToString();
     readonly TextWriter _stdout = Console.Out;
 
     public void Dispose()
@@ -50,48 +52,6 @@ public class MatchTests : IDisposable
         string Timer(string s) => s.Split('\n').First(l => l.Contains("levelLifetimeLabel"));
         Assert.Matches("\"0[23]:\\d\\d\"", Timer(a));
         Assert.True(string.CompareOrdinal(Timer(b), Timer(a)) < 0, Timer(a) + " then " + Timer(b));
-    }
-
-    // A new player (isNoob): shield, the three steps, tutorial.done, and the player leaves (wish).
-    [Fact]
-    public void TutorialStepsThenTutorialDoneAndTheMatchEnds()
-    {
-        using var servers = StandIns.Start();
-        using var c = Client.Joined();
-        c.WaitFor("Is noob : True");
-        c.WaitFor("Turn left task");
-        foreach (var (touch, next) in new[] { ("touch 100 360", "Turn right task"), ("touch 1200 360", "Acceleration task"), ("touch 1200 360 100 360", "Eat task") })
-        {
-            c.Do(touch);
-            c.WaitFor(next, 10);
-            c.Do("release");
-        }
-        c.WaitFor("\"api\":\"tutorial.done\"", 30);
-        c.WaitFor("Set exit reason : wish", 10);
-        c.WaitFor("MenuScene_OnEnter", 10, c.Output.IndexOf("Set exit reason"));
-        Assert.Equal("wish", servers.Game.Matches.Single().Reason);
-    }
-
-    // Settings popup by Escape, a toggle, Exit: GPDropServer, wish, back in the menu, no lose sound.
-    [Fact]
-    public void SettingsExitSendsDropServerAndEndsAsWish()
-    {
-        using var servers = StandIns.Start();
-        using var c = Client.Joined();
-        c.Do("key escape");
-        c.Do("wait 1");
-        string popup = c.Screen();
-        Assert.Contains("GameSettingsPopup(Clone)", popup);
-        Assert.Contains("_soundBtn [button] {onState1, onState2}", popup);
-        c.Do("click _soundBtn", "clicked");
-        c.Do("wait 1");
-        Assert.Contains("_soundBtn [button] {offState1, offState2}", c.Screen());
-        c.Do("click _exitBtn", "clicked");
-        c.WaitFor("Set exit reason : wish", 10);
-        c.WaitFor("Exit reason : wish", 10, c.Output.IndexOf("Set exit reason") + 5);
-        Assert.Equal("wish", servers.Game.Matches.Single().Reason);
-        c.Do("wait 1");
-        Assert.Matches("_mealsLabel|QuestCompletePanel", c.Screen()); // MatchStatsPanel, or the quests over it
     }
 
     // The round's timer: cmd 10, stats, RoundCompletePopup with the place, then RoundOverPanel.
@@ -145,21 +105,75 @@ public class MatchTests : IDisposable
         Console.SetOut(TextWriter.Synchronized(_log));
         _servers = StandIns.Start(options);
         InProcess.Start();
-        Until(() => Find<Button>("_playBtn") != null && _log.ToString().Contains("Market panel pages"));
-        lock (_servers.Store.Lock) foreach (var p in _servers.Store.Players.Values) p.TutorialDone = true;
+        Until(() => Find<Button>("_playBtn") != null && Log.Contains("Market panel pages"));
+        if (!_noob) lock (_servers.Store.Lock) foreach (var p in _servers.Store.Players.Values) p.TutorialDone = true;
         Find<InputField>("_nicknameInput").text = "Tester";
         Press("_playBtn");
         Until(() => Level?.LocalPlayer != null);
     }
 
+    // A new player (isNoob): a shield through the tutorial's three steps, tutorial.done, wish.
+    [Fact]
+    public void TutorialStepsThenTutorialDoneAndTheMatchEnds()
+    {
+        _noob = true;
+        StartMatch();
+        var shield = Level.LocalPlayer.GetComponentsInChildren<ShieldEffect>(true).Single();
+        Assert.True(Level.LocalPlayer.CurrentBuff == EBuff.Shield && shield.gameObject.activeInHierarchy);
+        Until(() => Log.Contains("Turn left task"));
+        var (left, right) = (new Vector2(100, 360), new Vector2(1200, 360));
+        foreach (var (touch, next) in new[] { (new[] { left }, "Turn right task"), (new[] { right }, "Acceleration task"), (new[] { right, left }, "Eat task") })
+        {
+            EngineHost.SetTouches(touch);
+            Until(() => Log.Contains(next), 10);
+            EngineHost.SetTouches();
+        }
+        Assert.True(shield.gameObject.activeInHierarchy);
+        Until(() => Log.Contains("\"api\":\"tutorial.done\""), 30);
+        Until(() => Log.Split("Set exit reason : wish") is { Length: 2 } p && p[1].Contains("MenuScene_OnEnter"), 10);
+        Assert.Equal("wish", _servers.Game.Matches.Single().Reason);
+    }
+
+    // Settings popup by Escape, its sound toggle, Exit: GPDropServer, wish, the menu, no lose sound.
+    [Fact]
+    public void SettingsExitSendsDropServerAndEndsAsWish()
+    {
+        StartMatch();
+        EngineHost.PressKey(KeyCode.Escape);
+        Press("_soundBtn");
+        string Icons() => string.Join(",", Find<Button>("_soundBtn").GetComponentsInChildren<Image>().Select(i => i.sprite?.name));
+        Until(() => !LocalData.Instance.SoundEnable && Icons().Contains("offState1"), 3);
+        Press("_soundBtn");
+        Until(() => LocalData.Instance.SoundEnable && Icons().Contains("onState1"), 3);
+        var sfx = Game.Managers.AudioManager.Instance.sfxSource;
+        var played = new HashSet<string>();
+        Press("_exitBtn");
+        Until(() => Log.Contains("Exit reason : wish"), 15, () => played.Add(sfx.clip?.name));
+        Assert.Contains("game <- GPDropServer", Log);
+        Assert.Equal("wish", _servers.Game.Matches.Single().Reason);
+        Assert.DoesNotContain("lose", played);
+        Until(() => Find<Text>("_mealsLabel") != null || All<QuestCompletePanel>().Length > 0, 5); // MatchStatsPanel, or quests over it
+    }
+
+    // Each minimap marker sits at a meal's ground offset from the player (a map unit per metre).
+    static bool MinimapAround(Player me)
+    {
+        var d = All<Game.Pawns.Meal>().Select(m => m.transform.position - me.transform.position).ToList();
+        var icons = All<Image>().Where(i => i.transform.parent == Level.uiGameController.mapController.transform).Select(i => i.transform.localPosition).ToList();
+        return icons.Count > 20 && icons.All(i => d.Any(o => Math.Abs(o.x - i.x) + Math.Abs(o.z - i.y) < 0.5f));
+    }
+
     // Holding the left zone turns the player: GPTurn goes out and the synced position bends to -x
-    // (the start runs straight along +z); two fingers send GPControl 0x10, lifting them 0x00.
+    // (the start runs straight along +z); two fingers send GPControl 0x10, lifting them 0x00. The
+    // other players move, and the minimap stays centred on the player.
     [Fact]
     public void SideZonesTurnThePlayerAndTwoFingersAccelerate()
     {
         StartMatch();
         var me = Level.LocalPlayer;
         Run(1);
+        Until(() => MinimapAround(me), 2);
+        var others = All<Player>().Where(p => p != me).ToDictionary(p => p, p => p.transform.position);
         var p0 = me.transform.position;
         EngineHost.SetTouches(new Vector2(100, 360));
         Run(0.75);
@@ -168,16 +182,19 @@ public class MatchTests : IDisposable
         var p1 = me.transform.position;
         Assert.True(me.TargetYAngle < -45, "yaw " + me.TargetYAngle);
         Assert.True(p1.x < p0.x - 2 && Math.Abs(p0.x) < 0.5, $"{p0} then {p1}");
-        Assert.Contains("game <- GPTurn", _log.ToString());
+        Assert.Contains("game <- GPTurn", Log);
+        Until(() => MinimapAround(me), 2);
+        Assert.True(others.Count >= 4 && others.All(o => !o.Key.gameObject.activeSelf || (o.Key.transform.position - o.Value).magnitude > 1));
         EngineHost.SetTouches(new Vector2(1200, 360), new Vector2(100, 360));
-        Until(() => _log.ToString().Contains("GPControl mask 0x10"), 5);
+        Until(() => Log.Contains("GPControl mask 0x10"), 5);
         EngineHost.SetTouches();
-        Until(() => _log.ToString().LastIndexOf("GPControl mask 0x00") > _log.ToString().IndexOf("GPControl mask 0x10"), 5);
+        Until(() => Log.LastIndexOf("GPControl mask 0x00") > Log.IndexOf("GPControl mask 0x10"), 5);
     }
 
     // The start's line of meals (magnet, shield, spikes, stealth, mass between energy ones): the
     // HUD mass rises, each boost shows its panel and the player carries its effect; the magnet
     // pulls meals with a beam; the stealth material is on the ball while stealthed; effects end.
+    // Another player (cmd 1) that takes a stealth meal (cmd 6) is hidden from us: ball, trail, name.
     [Fact]
     public void MealsRaiseTheMassAndEachBoostIsShownAndCarried()
     {
@@ -188,7 +205,15 @@ public class MatchTests : IDisposable
         var buffs = new HashSet<EBuff>();
         bool beam = false, stealthMaterial = false;
         var renderer = me.ball.GetComponent<MeshRenderer>();
-        Run(7, () =>
+        Cmd((byte)1, (sbyte)50, 1f, 1f, (ushort)5, "Shade"u8.ToArray(), (ushort)9, 0xFF0000u, (byte)0, 4f, 4f, 1f);
+        var other = All<Player>().Single(p => p.data.id == 50);
+        var otherBall = other.ball.GetComponent<MeshRenderer>();
+        Run(0.3);
+        Assert.True(otherBall.enabled && other.trailMiddle.enabled && other.uiNicknameItem.transform.position.x < 9000);
+        Cmd((byte)6, (sbyte)50, (sbyte)EBuff.Stealth);
+        Run(0.3);
+        Assert.True(!otherBall.enabled && !other.trailMiddle.enabled && other.uiNicknameItem.transform.position.x == 9999);
+        Run(6.4, () =>
         {
             if (ui.boostsPanel.activeSelf) labels.Add(ui.boostLabel.text + " " + (ui.boostTimeImage.fillAmount < 1));
             buffs.Add(me.CurrentBuff);
@@ -204,6 +229,7 @@ public class MatchTests : IDisposable
         Assert.False(ui.boostsPanel.activeSelf);
         Assert.Equal("", string.Join(",", me.GetComponentsInChildren<MonoBehaviour>(true).Where(b => b is IBuffEffect<Player> and not StealthEffect && b.gameObject.activeSelf).Select(b => b.name)));
         Assert.DoesNotContain("stealth", renderer.material.name, StringComparison.OrdinalIgnoreCase);
+        Assert.True(otherBall.enabled && other.trailMiddle.enabled);
     }
 
     // ---- the rules the match rests on, fed as packets with the GP* layouts ----
@@ -218,6 +244,7 @@ public class MatchTests : IDisposable
                 case byte b: w.Write(b); break;
                 case sbyte s: w.Write(s); break;
                 case ushort u: w.Write(u); break;
+                case byte[] a: w.Write(a); break;
                 case uint u: w.Write(u); break;
                 case float x: w.Write(x); break;
             }
@@ -268,7 +295,8 @@ public class MatchTests : IDisposable
         }
     }
 
-    // The place stored for the result is the local player's rank by mass in the leaderboard.
+    // The place stored for the result is the local player's rank by mass in the leaderboard; a
+    // match ended by the server plays the lose sound.
     [Fact]
     public void ResultPlaceIsTheRankByMassInTheLeaderboard()
     {
@@ -278,7 +306,8 @@ public class MatchTests : IDisposable
         var me = Level.LocalPlayer;
         foreach (var p in players) Cmd((byte)5, (sbyte)p.data.id, p == me ? 2.5f : 1f + p.data.id, 1f);
         Cmd((byte)10);
-        Until(() => _log.ToString().Contains("Set exit reason"), 10);
+        Assert.Equal("lose", Game.Managers.AudioManager.Instance.sfxSource.clip?.name); // not left by Exit
+        Until(() => Log.Contains("Set exit reason"), 10);
         Assert.Equal(players.Count, LocalData.Instance.LastGameLeaderboardPosition);
     }
 }
