@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine's WWW, WWWForm, AssetBundle, AssetBundleRequest and Caching: real
-// HTTP(S) through HttpClient (GET, or POST of a form as application/x-www-form-urlencoded),
-// file:// URIs read the file. The stand-in asset bundle is a UTF-8 text file listing its scene
-// paths, one a line. The bundle cache is the folder <persistentDataPath>/UnityCache/<url hash>/<version>.
+// HTTP(S) through HttpClient (GET, or POST of a form as application/x-www-form-urlencoded);
+// a file:// URI is read on the calling thread when the WWW is created, so a main-thread write of
+// the file cannot interleave with the read. The stand-in asset bundle is a UTF-8 text file listing
+// its scene paths, one a line. The bundle cache is the folder <persistentDataPath>/UnityCache/<url hash>/<version>.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,7 +41,7 @@ namespace UnityEngine
             {
                 var uri = new Uri(url);
                 if (uri.IsFile)
-                    return File.Exists(uri.LocalPath) ? (await File.ReadAllBytesAsync(uri.LocalPath, token), null)
+                    return File.Exists(uri.LocalPath) ? (File.ReadAllBytes(uri.LocalPath), null)
                         : (null, "Couldn't open file " + uri.LocalPath);
                 using var response = form == null ? await Http.GetAsync(uri, token)
                     : await Http.PostAsync(uri, new FormUrlEncodedContent(form.fields), token);
