@@ -21,9 +21,10 @@ public class LobbyFramingTests
 		listener.Start();
 		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 		var connection = new NetLobbyConnection(ProtocolType.Tcp) { LittleEndian = false };
-		bool connected = false;
+		bool connected = false, disconnected = false;
 		string reply = null;
 		connection.OnConnect += () => connected = true;
+		connection.OnDisconnect += () => disconnected = true;
 		connection.OnPacket += packet => reply = packet.ReadString();
 		connection.Connect("localhost", port);
 		using var server = listener.AcceptTcpClient();
@@ -47,8 +48,35 @@ public class LobbyFramingTests
 		stream.Write(frame, 0, frame.Length);
 		Pump(connection, () => reply != null);
 		Assert.Equal("{\"requestId\":104}", reply);
+		// The byte order set on the connection is the one its headers go out in.
+		connection.LittleEndian = true;
+		connection.Send(new LobbyRequestBuilder().API(EServerApi.Library).ConvertToNetPacket());
+		header = ReadExactly(stream, 6);
+		Assert.Equal(541, header[0] | (header[1] << 8));
+		ReadExactly(stream, header[2] | (header[3] << 8) | (header[4] << 16) | (header[5] << 24));
 		connection.Disconnect();
+		Pump(connection, () => disconnected);
 		listener.Stop();
+	}
+
+	// What one side writes the other reads back, in either byte order: 64-bit integers, doubles,
+	// and a default count that means the rest (string) or the whole destination (bytes).
+	[Fact]
+	public void NetBufferReadsBackWhatItWrites()
+	{
+		foreach (bool little in new[] { false, true })
+		{
+			var buffer = new NetBuffer { LittleEndian = little };
+			buffer.WriteInt64(-0x0102030405060708L);
+			buffer.WriteDouble(2.5);
+			buffer.WriteString("tail");
+			buffer.Position = 0;
+			Assert.Equal(-0x0102030405060708L, buffer.ReadInt64());
+			Assert.Equal(2.5, buffer.ReadDouble());
+			Assert.Equal("tail", buffer.ReadString());
+			buffer.Position = 8;
+			Assert.Throws<System.IO.EndOfStreamException>(() => buffer.ReadBytes(new byte[16]));
+		}
 	}
 
 	static void Pump(NetConnection connection, Func<bool> done)

@@ -33,13 +33,13 @@ namespace Game.Network
 			_tcpConnection = new NetGameConnection(ProtocolType.Tcp);
 			_tcpConnection.LittleEndian = false;
 			_tcpConnection.OnConnect += OnTcpConnected;
-			_tcpConnection.OnDisсonnect += OnTcpDisconnected;
+			_tcpConnection.OnDisconnect += OnTcpDisconnected;
 			_tcpConnection.OnError += OnTcpError;
 			_tcpConnection.OnPacket += OnTcpPacket;
 			_udpConnection = new NetGameConnection(ProtocolType.Udp);
 			_udpConnection.LittleEndian = true;
 			_udpConnection.OnConnect += OnUdpConnected;
-			_udpConnection.OnDisсonnect += OnUdpDisconnected;
+			_udpConnection.OnDisconnect += OnUdpDisconnected;
 			_udpConnection.OnError += OnUdpError;
 			_udpConnection.OnPacket += OnUdpPacket;
 		}

@@ -53,7 +53,7 @@ namespace Game.Network
 			_connection = new NetLobbyConnection(ProtocolType.Tcp);
 			_connection.LittleEndian = false;
 			_connection.OnConnect += OnConnected;
-			_connection.OnDisсonnect += OnDisconnected;
+			_connection.OnDisconnect += OnDisconnected;
 			_connection.OnError += OnError;
 			_connection.OnPacket += OnReceived;
 		}

@@ -136,7 +136,15 @@ namespace Garmerel.Bundles
                     {
                         // 다운로드 성공하였을때, 다운 받은 번들을 참조할 수 있게한다.
                         AssetBundleReference bundleRef = new AssetBundleReference(url, version, crc);
-                        bundleRef.assetBundle = www.assetBundle;
+                        // Another coroutine for the same key may have loaded the bundle while this
+                        // one downloaded it. The engine loads a bundle only once, so that one is
+                        // used, and a bundle loaded here is stored before the asset load yields.
+                        bundleRef.assetBundle = GetAssetBundle(url, version, crc);
+                        if (bundleRef.assetBundle == null)
+                        {
+                            bundleRef.assetBundle = www.assetBundle;
+                            assetBundleRefs.Add(keyName, bundleRef);
+                        }
 
                         // 다운받은 번들로 부터 원본을 참조
                         AssetBundleRequest bundleRequest = bundleRef.assetBundle.LoadAssetAsync(name, typeof(Object));
@@ -144,13 +152,6 @@ namespace Garmerel.Bundles
 
                         // 번들내부에 있는 원본 에셋을 받음
                         result = bundleRequest.asset;
-
-                        // Another coroutine for the same key can finish during the yields above.
-                        // The first stored reference wins and this one is not kept.
-                        if (!assetBundleRefs.ContainsKey(keyName))
-                        {
-                            assetBundleRefs.Add(keyName, bundleRef);
-                        }
                     }
                 }
             }

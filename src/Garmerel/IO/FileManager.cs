@@ -74,7 +74,8 @@ namespace Garmerel.IO
         /// <param name="directoryName">Directory name.</param>
         public static void CreateDirectory(string directoryName)
         {
-            if (!GetDirectoryExists(directoryName))
+            // An empty name, the directory part of a plain file name, is the working directory.
+            if (directoryName.Length > 0 && !GetDirectoryExists(directoryName))
             {
                 Directory.CreateDirectory(directoryName);
             }

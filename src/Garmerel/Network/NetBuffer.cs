@@ -383,7 +383,7 @@ namespace Garmerel.Network
             return (uint)ReadInt32();
         }
 
-        public int ReadInt64()
+        public long ReadInt64()
         {
             if ((Length - Position) < 8)
             {
@@ -393,24 +393,22 @@ namespace Garmerel.Network
             if (BitConverter.IsLittleEndian == LittleEndian)
             {
                 return
-                    (int)
-                        (((Data[Position++] << 00) | (Data[Position++] << 8)) |
-                         ((Data[Position++] << 16) | (Data[Position++] << 24)) |
-                         (Data[Position++] << 00) | (Data[Position++] << 8) |
-                         (Data[Position++] << 16) | (Data[Position++] << 24));
+                    (((long)Data[Position++] << 00) | ((long)Data[Position++] << 08) |
+                     ((long)Data[Position++] << 16) | ((long)Data[Position++] << 24) |
+                     ((long)Data[Position++] << 32) | ((long)Data[Position++] << 40) |
+                     ((long)Data[Position++] << 48) | ((long)Data[Position++] << 56));
             }
 
             return
-                (int)
-                    (((Data[Position++] << 24) | (Data[Position++] << 16)) |
-                     ((Data[Position++] << 8) | (Data[Position++] << 0)) |
-                     (Data[Position++] << 24) | (Data[Position++] << 16) |
-                     (Data[Position++] << 8) | (Data[Position++] << 0));
+                (((long)Data[Position++] << 56) | ((long)Data[Position++] << 48) |
+                 ((long)Data[Position++] << 40) | ((long)Data[Position++] << 32) |
+                 ((long)Data[Position++] << 24) | ((long)Data[Position++] << 16) |
+                 ((long)Data[Position++] << 08) | ((long)Data[Position++] << 00));
         }
 
-        public uint ReadUInt64()
+        public ulong ReadUInt64()
         {
-            return (uint)ReadInt64();
+            return (ulong)ReadInt64();
         }
 
         public float ReadSingle()
@@ -430,12 +428,8 @@ namespace Garmerel.Network
                 throw new EndOfStreamException();
             }
 
-            var value = Position;
-            Position += 8;
-
-            // Reads in host byte order and ignores LittleEndian, while WriteDouble follows it; the
-            // two match only when LittleEndian equals the host order.
-            return BitConverter.ToDouble(Data, value);
+            // Mirrors WriteDouble: the 64-bit pattern in the LittleEndian order.
+            return BitConverter.Int64BitsToDouble(ReadInt64());
         }
 
         public void ReadBytes(byte[] dest, int offset = 0, int count = 0)
@@ -457,16 +451,15 @@ namespace Garmerel.Network
                 throw new ArgumentOutOfRangeException("count");
             }
 
-            // Checked before a count of zero is widened to the whole destination, so the
-            // end-of-data check does not cover that case.
-            if (Position + count > Length)
-            {
-                throw new EndOfStreamException();
-            }
-
             if (count == 0)
             {
                 count = size - offset;
+            }
+
+            // Checked after a count of zero is widened to the whole destination.
+            if (Position + count > Length)
+            {
+                throw new EndOfStreamException();
             }
 
             Buffer.BlockCopy(Data, Position, dest, offset, count);
@@ -477,9 +470,8 @@ namespace Garmerel.Network
         {
             if (count == 0)
             {
-                // A count of zero means all of Length, counted from the start, not from Position;
-                // with Position above zero this throws EndOfStreamException.
-                count = Length;
+                // A count of zero means everything from Position to Length.
+                count = Length - Position;
             }
 
             if (count == 0)

@@ -20,7 +20,7 @@ namespace Garmerel.Network
       public delegate void OnPacketDelegate(NetPacket packet);
 
       public event OnConnectDelegate OnConnect;
-      public event OnDisconnectDelegate OnDisсonnect;
+      public event OnDisconnectDelegate OnDisconnect;
       public event OnPacketDelegate OnPacket;
       public event OnErrorDelegate OnError;
 
@@ -113,8 +113,8 @@ namespace Garmerel.Network
             lock (sendBuffer)
             {
                // A new buffer for each send leaves the array handed to an earlier, still pending
-               // BeginSend untouched.
-               this.sendBuffer = new NetBuffer(256);
+               // BeginSend untouched. It keeps the connection's byte order.
+               this.sendBuffer = new NetBuffer(256) { LittleEndian = LittleEndian };
 
                // Header bytes go before the payload. The base WriteHeader writes nothing, so the
                // raw payload is sent.
@@ -193,14 +193,14 @@ namespace Garmerel.Network
 
       protected void AddDisconnect()
       {
-         if (this.OnDisсonnect == null)
+         if (this.OnDisconnect == null)
             return;
 
          lock (_events)
          {
             _events.Enqueue(() =>
             {
-               this.OnDisсonnect();
+               this.OnDisconnect();
             });
          }
       }

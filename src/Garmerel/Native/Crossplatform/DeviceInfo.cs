@@ -336,10 +336,11 @@ namespace Garmerel.Native.Crossplatform
             
             try
             {
-                var sr = new StreamReader("/sys/class/net/wlan0/address");
-                itemMacAddress = sr.ReadLine();
-                itemMacAddress = itemMacAddress.Replace(":", string.Empty);
-                sr.Close();
+                using (var sr = new StreamReader("/sys/class/net/wlan0/address"))
+                {
+                    itemMacAddress = sr.ReadLine();
+                    itemMacAddress = itemMacAddress.Replace(":", string.Empty);
+                }
             }
             catch
             {
@@ -359,8 +360,8 @@ namespace Garmerel.Native.Crossplatform
             var wm = currentActivity.Call<AndroidJavaObject>("getSystemService", wifiService);
             var info = wm.Call<AndroidJavaObject>("getConnectionInfo");
 
-            itemMacAddress = info.Call<string>("getMacAddress");
-            // Throws if getMacAddress returns null; no exception is caught here.
+            // getMacAddress gives null when Wi-Fi has no address, which reads as no address.
+            itemMacAddress = info.Call<string>("getMacAddress") ?? string.Empty;
             itemMacAddress = itemMacAddress.Replace(":", string.Empty);
 
             return itemMacAddress;
