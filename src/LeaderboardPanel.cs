@@ -39,6 +39,8 @@ public class LeaderboardPanel : MonoBehaviour
 				if (topTenPlayers[i].data.isLocal) {
 					_items[i].SetLocal();
 				}
+			} else {
+				_items[i].SetInfo(string.Empty, string.Empty);
 			}
 		}
 	}

@@ -203,6 +203,26 @@ public class CoreRulesTests : IDisposable
         Assert.Same(sparks, ObjectPool.Spawn(level.sparksFloorFx, Vector3.zero, Quaternion.identity));
     }
 
+    // AudioManager keeps a record per playing source: a name with no clip leaves a record that
+    // matches nothing, and stopping a sound stops every source that plays it.
+    [Fact]
+    public void AudioManagerStopsEverySourceOfASoundAndOutlivesAMissingClip()
+    {
+        var audio = EngineHost.Placeholder<AudioManager>("AudioManager");
+        B.Set(audio, "_musicClips", new[] { B.Clip("game_theme_3") });
+        B.Set(audio, "_sfxClips", new[] { B.Clip("boost_spike") });
+        audio.PlayMusic("no_such_theme");
+        audio.PlayMusic("game_theme_3");
+        Assert.Equal("game_theme_3", audio.mainMusicSource.clip.name);
+        var second = EngineHost.Placeholder<AudioSource>("Second");
+        audio.PlaySfx("no_such_sound", false, EngineHost.Placeholder<AudioSource>("Third"));
+        audio.PlaySfx("boost_spike", true, audio.sfxBoostSource);
+        audio.PlaySfx("boost_spike", true, second);
+        Assert.True(audio.StopSfx("boost_spike"));
+        Assert.False(audio.sfxBoostSource.isPlaying || second.isPlaying);
+        Assert.False(audio.StopSfx("boost_spike"));
+    }
+
     // The first scene's part that LoadScene needs: the overlay and GameThreadManager, started by a
     // frame, with a registered player (so authorize comes first); it connects to HOST_PROD, the test's lobby.
     GameThreadManager StartGame()

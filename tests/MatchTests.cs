@@ -26,8 +26,9 @@ public class MatchTests : IDisposable
 {
     StandInServers _servers;
     StringWriter _log;
-    bool _noob;
-    string Log => _log.ToString();
+    TextWriter _logWriter; // the synchronized writer locks itself; Log reads under the same lock
+    bool _noob, _noBundle;
+    string Log { get { lock (_logWriter) return _log.ToString(); } }
     readonly TextWriter _stdout = Console.Out;
 
     public void Dispose()
@@ -102,14 +103,27 @@ public class MatchTests : IDisposable
     void StartMatch(params string[] options)
     {
         _log = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(_log));
+        Console.SetOut(_logWriter = TextWriter.Synchronized(_log));
         _servers = StandIns.Start(options);
         InProcess.Start();
         Until(() => Find<Button>("_playBtn") != null && Log.Contains("Market panel pages"));
         if (!_noob) lock (_servers.Store.Lock) foreach (var p in _servers.Store.Players.Values) p.TutorialDone = true;
+        if (_noBundle) _servers.Store.BundleFile = "gone.unity3d"; // the library still names arena.unity3d
         Find<InputField>("_nicknameInput").text = "Tester";
         Press("_playBtn");
-        Until(() => Level?.LocalPlayer != null);
+        if (!_noBundle) Until(() => Level?.LocalPlayer != null);
+    }
+
+    // A level bundle that can't be downloaded leaves the match loading: no scene is loaded for it.
+    [Fact]
+    public void AMissingLevelBundleLeavesTheMatchLoading()
+    {
+        _noBundle = true;
+        StartMatch();
+        Until(() => Log.Contains("SCENE BUNDLE IS NULL"), 15);
+        Run(1);
+        Assert.DoesNotContain("[Exception]", Log);
+        Assert.Null(Level.LocalPlayer);
     }
 
     // A new player (isNoob): a shield through the tutorial's three steps, tutorial.done, wish.
@@ -185,8 +199,14 @@ public class MatchTests : IDisposable
         Assert.Contains("game <- GPTurn", Log);
         Until(() => MinimapAround(me), 2);
         Assert.True(others.Count >= 4 && others.All(o => !o.Key.gameObject.activeSelf || (o.Key.transform.position - o.Value).magnitude > 1));
+        Assert.Equal(0, Level.uiGameController.accelerationPanel.anchoredPosition.x); // slid in with the HUD
         EngineHost.SetTouches(new Vector2(1200, 360), new Vector2(100, 360));
         Until(() => Log.Contains("GPControl mask 0x10"), 5);
+        // While both fingers accelerate, the second steers: moved right of where it went down, right.
+        float yaw = me.TargetYAngle;
+        EngineHost.SetTouches(new Vector2(1200, 360), new Vector2(400, 360));
+        Run(0.3);
+        Assert.True(me.TargetYAngle > yaw + 5, $"yaw {yaw} then {me.TargetYAngle}");
         EngineHost.SetTouches();
         Until(() => Log.LastIndexOf("GPControl mask 0x00") > Log.IndexOf("GPControl mask 0x10"), 5);
     }
@@ -232,6 +252,52 @@ public class MatchTests : IDisposable
         Assert.True(otherBall.enabled && other.trailMiddle.enabled);
     }
 
+    // A boost the server ends (None) and gives again while its effect still runs lasts its whole
+    // duration (8 s) from the second pickup: other players' magnet, stealth and spikes.
+    [Fact]
+    public void ABoostTakenAgainLastsItsWholeDurationFromThen()
+    {
+        StartMatch("--bots", "0");
+        var boosts = new[] { (50, EBuff.Magnet), (51, EBuff.Stealth), (52, EBuff.Spikes) };
+        foreach (var (id, _) in boosts) Cmd((byte)1, (sbyte)id, 1f, 1f, (ushort)5, "Other"u8.ToArray(), (ushort)9, 0xFF0000u, (byte)0, id - 40f, 4f, 1f);
+        Player Other(int id) => All<Player>().Single(p => p.data.id == id);
+        foreach (var (id, b) in boosts) Cmd((byte)6, (sbyte)id, (sbyte)b);
+        Run(5);
+        foreach (var (id, b) in boosts) { Cmd((byte)6, (sbyte)id, (sbyte)EBuff.None); Cmd((byte)6, (sbyte)id, (sbyte)b); }
+        Run(4);
+        Assert.True(Other(50).GetComponentsInChildren<MagnetEffect>(true).Single().gameObject.activeSelf);
+        Assert.False(Other(51).ball.GetComponent<MeshRenderer>().enabled);
+        Assert.True(Other(52).GetComponentsInChildren<SpikesEffect>(true).Single().gameObject.activeSelf);
+    }
+
+    // After a round the result panels, pushed without a right turn, are closed by Escape without
+    // turning the menu's skybox back; a second stats reply leaves the round-over rows in place.
+    [Fact]
+    public void ResultPanelsClosedByEscapeLeaveTheSkyboxAtRest()
+    {
+        StartMatch("--round-seconds", "6", "--bots", "0");
+        Until(() => Log.Contains("Set exit reason : round"), 20);
+        Press("_continueBtn");
+        Until(() => All<RoundOverPanel>().Any(p => p.gameObject.activeInHierarchy), 10);
+        Run(1.5);
+        var row = All<RoundOverPanel>().Single().RateItems[0].transform;
+        float y = row.localPosition.y;
+        int replies = 0;
+        Game.Managers.EventManager.OnStatsResponse += _ => replies++;
+        Game.Managers.NetworkClientManager.Instance.StatsOnMasterServer();
+        Until(() => replies > 0, 10);
+        Run(0.3);
+        Assert.Equal(y, row.localPosition.y);
+        bool Results() => All<Game.UI.Panel>().Any(p => p.gameObject.activeInHierarchy && p is MatchStatsPanel or QuestCompletePanel or RoundOverPanel);
+        for (int i = 0; i < 5 && Results(); i++)
+        {
+            EngineHost.PressKey(KeyCode.Escape);
+            Run(1.6);
+        }
+        Assert.False(Results());
+        Assert.Equal(180f, RenderSettings.skybox.GetFloat("_Rotation"));
+    }
+
     // ---- the rules the match rests on, fed as packets with the GP* layouts ----
 
     static void Cmd(params object[] fields)
@@ -271,6 +337,7 @@ public class MatchTests : IDisposable
         Cmd((byte)8, 999u, (byte)1, (sbyte)me.data.id, (sbyte)126, (sbyte)126, (sbyte)126);
         Assert.Equal(6.1f, me.SyncEndPos.x, 4);
         Assert.Equal(1, LocalData.Instance.ArenaLifeTime.Minute);
+        Until(() => Level.uiGameController.levelLifetimeLabel.text == "00:59", 3); // the HUD clock goes on past 01:00
     }
 
     // cmd 11 shows sparks and the clash sound only when |r1 + r2 − distance| < 1 (balls just
@@ -304,6 +371,15 @@ public class MatchTests : IDisposable
         Run(2.5);
         var players = EngineHost.Roots.Select(r => r.GetComponent<Player>()).Where(p => p != null && p.gameObject.activeSelf).ToList();
         var me = Level.LocalPlayer;
+        // A player who leaves (cmd 2) is gone from the leaderboard at its next refresh, its row emptied.
+        var gone = players.First(p => p != me);
+        string goneName = gone.data.nickname;
+        Cmd((byte)2, (byte)gone.data.id);
+        players.Remove(gone);
+        Run(2.2);
+        var names = Level.uiGameController.leaderboardPanel.Items.Select(i => i.transform.Find("_nicknameLabel").GetComponent<Text>().text).ToList();
+        Assert.DoesNotContain(goneName, names);
+        Assert.Equal(players.Count, names.Count(n => n.Length > 0));
         foreach (var p in players) Cmd((byte)5, (sbyte)p.data.id, p == me ? 2.5f : 1f + p.data.id, 1f);
         Cmd((byte)10);
         Assert.Equal("lose", Game.Managers.AudioManager.Instance.sfxSource.clip?.name); // not left by Exit

@@ -190,9 +190,10 @@ namespace Game.Actors
 			// player.
 			if (flag && _jumpY - _lastGroundHeight > GROUND_FX_BOUND)
 			{
+				// The peak is reset on every landing, shown or hidden.
+				_jumpY = 0;
 				if (CurrentBuff != EBuff.Stealth || data.isLocal)
 				{
-					_jumpY = 0;
 					// The spawn point is moved down by the scale so the effect sits at the bottom
 					// of the ball.
 					var pos = new Vector3(transform.position.x, transform.position.y - transform.localScale.y, transform.position.z);

@@ -18,6 +18,11 @@ namespace Game.Buffs
          var targetMeshRenderer = target.ball.GetComponent<MeshRenderer>();
 
          Target = target;
+         // A timer still running from an earlier Apply is stopped, so it cannot end this one early.
+         if (_process != null)
+         {
+            StopCoroutine(_process);
+         }
          _process = OnEnd(duration);
 
          // Reading .material gives this renderer its own material instance, so the texture change

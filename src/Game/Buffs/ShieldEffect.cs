@@ -17,6 +17,11 @@ namespace Game.Buffs
       public void Apply(Player target, float duration)
       {
          this.Target = target;
+         // A timer still running from an earlier Apply is stopped, so it cannot end this one early.
+         if (_process != null)
+         {
+            StopCoroutine(_process);
+         }
          _process = OnEnd(duration);
 
          gameObject.SetActive(true);

@@ -33,6 +33,12 @@ namespace Game.Components
 				return;
 			}
 
+			// The finger that makes it two is the one that starts acceleration and then steers.
+			if (Input.touchCount == 2)
+			{
+				_targetFinger = finger;
+			}
+
 			if (IsTapZone(finger))
 			{
 				FastSingleton<GMatch>.Instance.levelController.uiGameController.touchMarker.transform.position = finger.ScreenPosition;
@@ -163,7 +169,7 @@ namespace Game.Components
 			{
 				// The second finger must be down for more than 0.2 s before acceleration starts.
 				// The flag then stays set until a finger lifts.
-				if (finger.Age > 0.2f)
+				if (_targetFinger != null && _targetFinger.Age > 0.2f)
 				{
 					_isDoubleTap = true;
 					FastSingleton<GMatch>.Instance.levelController.LocalPlayer.StartAcceleration();

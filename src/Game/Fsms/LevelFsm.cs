@@ -84,8 +84,8 @@ namespace Game.Fsms
 					string unityAssetName = path.Substring(7, path.Length - 7);
 					_lastLoadedScene = System.IO.Path.GetFileNameWithoutExtension(unityAssetName);
 					Debug.Log("Scene bundle is loaded : " + _lastLoadedScene);
+					_isLevelBundleLoaded = true;
 				}
-				_isLevelBundleLoaded = true;
 			});
 		}
 		

@@ -265,14 +265,15 @@ namespace Game.Level
 				// contents.
 				if (_availablePlayers.Count > 0)
 				{
+					// Cleared first, so players that have left are not kept in the slots past the
+					// current player count.
+					Array.Clear(_topPlayers, 0, _topPlayers.Length);
 					int num = 0;
 					foreach (KeyValuePair<int, Player> item in from key in _availablePlayers
 						orderby key.Value.data.Mass descending
 						select key)
 					{
-						// Keeps at most ten entries. Slots beyond the current player count keep
-						// whatever player was there from an earlier pass, including players that
-						// have since left.
+						// Keeps at most ten entries.
 						if (num > _topPlayers.Length - 1)
 						{
 							break;
@@ -337,9 +338,10 @@ namespace Game.Level
 
 		public void ExecuteCmd(NetPacket packet, EPacketType packetType)
 		{
-			// After the match ends every packet is ignored and none is released back to the pool.
+			// After the match ends every packet is ignored and released back to the pool.
 			if(_isGameEnded)
 			{
+				NetPool.Instance.ReleasePacket(packet);
 				return;
 			}
 			if (packetType == EPacketType.Tcp)
@@ -446,8 +448,7 @@ namespace Game.Level
 				Debug.LogError("Unknown buffer");
 				break;
 			}
-			// Every handled packet, including unknown ones, goes back to the pool here; early
-			// returns above bypass it.
+			// Every handled packet, including unknown ones, goes back to the pool here.
 			NetPool.Instance.ReleasePacket(packet);
 		}
 

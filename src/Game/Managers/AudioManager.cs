@@ -45,7 +45,8 @@ namespace Game.Managers
             }
          }
 
-         // A missing name logs a warning and yields null, and the source then plays nothing.
+         // A missing name logs a warning and yields null, and the source then plays nothing; the
+         // entry is kept with a null clip, which no name matches.
          var clip = FindClip(audioId, this._musicClips);
          var data = new AudioData();
          data.clip = clip;
@@ -74,7 +75,7 @@ namespace Game.Managers
          {
             if (_musicPlaying[i].source != null)
             {
-               if (_musicPlaying[i].clip.name == audioId)
+               if (_musicPlaying[i].clip != null && _musicPlaying[i].clip.name == audioId)
                {
                   _musicPlaying[i].source.Stop();
                   _musicPlaying.RemoveAt(i);
@@ -130,10 +131,11 @@ namespace Game.Managers
          {
             if (_sfxPlaying[i].source != null)
             {
-               if (_sfxPlaying[i].clip.name == audioId)
+               if (_sfxPlaying[i].clip != null && _sfxPlaying[i].clip.name == audioId)
                {
                   _sfxPlaying[i].source.Stop();
-                  _sfxPlaying.RemoveAt(i);
+                  // The index steps back so the entry moved into this place is checked too.
+                  _sfxPlaying.RemoveAt(i--);
                   isStopped = true;
                }
             }
@@ -162,7 +164,7 @@ namespace Game.Managers
       {
          for (int i = 0; i < _musicPlaying.Count; i++)
          {
-            if (_musicPlaying[i].clip.name == audioId)
+            if (_musicPlaying[i].clip != null && _musicPlaying[i].clip.name == audioId)
             {
                return true;
             }

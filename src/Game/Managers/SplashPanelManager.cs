@@ -16,14 +16,13 @@ namespace Game.Managers
         [SerializeField]
         private SplashPanel _splashPanel;
 
-        private Action _onAnimationEnd;
         private bool _isShowing;
 
         [SerializeField]
         private List<int> _showRequests = new List<int>();
 
         /// <summary>
-        /// Drops all requests without hiding the panel or clearing a pending onEnd callback.
+        /// Drops all requests without hiding the panel or cancelling a pending onEnd callback.
         /// </summary>
         public void CleanHistory()
         {
@@ -40,26 +39,19 @@ namespace Game.Managers
             }
 
             _showRequests.Add(id);
-            // A request made while the panel is already showing only changes the caption. Its
-            // onEnd is never called, but its id is still removed later through HideImmediately.
+            // Fixed 1.5 s display. After it, this request's onEnd runs, then its id is released.
+            StartCoroutine(EmulateAnimation(id, 1.5f, onEnd));
+            // A request made while the panel is already showing only changes the caption.
             if (_isShowing)
             {
                 _splashPanel.SetDescription(description);
                 Debug.LogWarning("Splash panel already showing");
                 return;
             }
-            // A callback left pending from an earlier timed show blocks this branch, so the id is
-            // registered but nothing is shown or timed.
-            if (_onAnimationEnd == null)
-            {
-                _isShowing = true;
-                _onAnimationEnd = onEnd;
-                _splashPanel.gameObject.SetActive(true);
-                _splashPanel.SetId(id);
-                _splashPanel.SetDescription(description);
-                // Fixed 1.5 s display. After it, onEnd runs, then this id's request is released.
-                StartCoroutine(EmulateAnimation(id, 1.5f));
-            }
+            _isShowing = true;
+            _splashPanel.gameObject.SetActive(true);
+            _splashPanel.SetId(id);
+            _splashPanel.SetDescription(description);
         }
 
         /// <summary>
@@ -104,13 +96,12 @@ namespace Game.Managers
 			}
 		}
 
-        private IEnumerator EmulateAnimation(int id, float duration)
+        private IEnumerator EmulateAnimation(int id, float duration, Action onEnd)
         {
             yield return new WaitForSeconds(duration);
-            if (_onAnimationEnd != null)
+            if (onEnd != null)
             {
-                _onAnimationEnd();
-                _onAnimationEnd = null;
+                onEnd();
             }
             HideImmediately(id);
         }

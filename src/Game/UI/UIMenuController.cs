@@ -65,6 +65,7 @@ namespace Game.UI
 		
 		private Vector3 _startShowcasePoint;
 		private bool _isForceUpdate;
+		private Sequence _rotateSequence;
 
 		readonly WaitForSeconds _waitZTwoSeconds = new WaitForSeconds(0.2f);
 		readonly WaitForEndOfFrame _waitFrame = new WaitForEndOfFrame();
@@ -311,10 +312,12 @@ namespace Game.UI
 					yield break;
 				}
 
-				Rect rect = new Rect(0, 0, (float) www.texture.width, (float) www.texture.height);
+				// Each read of www.texture makes a new texture, so it is read once.
+				Texture2D texture = www.texture;
+				Rect rect = new Rect(0, 0, (float) texture.width, (float) texture.height);
 				AdPopup popup = Singleton<UIManager>.Instance.Init("AdPopup", "Canvas") as AdPopup;
 				// Uses the whole texture with a centred pivot at 100 pixels per unit.
-				popup.Load(Sprite.Create(www.texture, rect, new Vector2(0.5f, 0.5f), 100));
+				popup.Load(Sprite.Create(texture, rect, new Vector2(0.5f, 0.5f), 100));
 				Singleton<UIManager>.Instance.PopupNavigationController.Push(popup);
 			}
 		}
@@ -362,10 +365,16 @@ namespace Game.UI
 				return;
 			}
 
+			// Only panels opened with a right turn show BACK; the result panels, pushed without
+			// one, are popped without turning back.
+			bool turned = _backBtn != null && _backBtn.gameObject.activeSelf;
 			if (_lobbyPanel.NavigationController.Pop ())
 			{
 				// Undoes the right turn made when the panel was opened.
-				RotateUi(false);
+				if (turned)
+				{
+					RotateUi(false);
+				}
 				return;
 			}
 
@@ -497,8 +506,14 @@ namespace Game.UI
 		{
 			// The skybox turns 80 degrees over 1.4 s while the background turns 80 degrees the
 			// other way about world Y over 1 s, both starting together. The offsets add to the
-			// current values, so each right turn needs a matching left turn to return to rest.
+			// current values, so each right turn needs a matching left turn to return to rest. A
+			// turn still running is completed first, so the next one starts from its end.
+			if (_rotateSequence != null)
+			{
+				_rotateSequence.Kill(true);
+			}
 			Sequence sq = DOTween.Sequence();
+			_rotateSequence = sq;
 			float skyboxRotationValue = RenderSettings.skybox.GetFloat("_Rotation");
 
 			if (right)

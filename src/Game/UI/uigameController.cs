@@ -102,11 +102,11 @@ public class UIGameController : MonoBehaviour
 		_miniMapTargetX = _miniMapTransform.anchoredPosition.x;
 		// Targets are captured before everything is pushed offscreen; ShowHud slides back to them.
 		_settingBtnTargetX = _settingsBtn.RectTransform.anchoredPosition.x;
+		_accelerationTargetX = accelerationPanel.anchoredPosition.x;
 		_leaderboardTargetX = _leaderboardTransform.anchoredPosition.x;
 
 		_miniMapTransform.anchoredPosition = new Vector2(1200, _miniMapTransform.anchoredPosition.y);
 		_settingsBtn.RectTransform.anchoredPosition = new Vector2(1200, _settingsBtn.RectTransform.anchoredPosition.y);
-		// The acceleration panel is moved offscreen but ShowHud never brings it back.
 		accelerationPanel.anchoredPosition = new Vector2(1200, accelerationPanel.anchoredPosition.y);
 		_leaderboardTransform.anchoredPosition = new Vector2(-1200, _leaderboardTransform.anchoredPosition.y);
 
@@ -125,9 +125,9 @@ public class UIGameController : MonoBehaviour
 
 			if (LocalData.Instance.ArenaLifeTime > DateTime.MinValue)
 			{
-				// Only decrements while the seconds field is above zero, so at 02:00 the countdown
-				// stops rather than rolling to 01:59.
-				if (LocalData.Instance.ArenaLifeTime.Second > 0)
+				// Decrements while a whole second is left, so 02:00 rolls to 01:59 and the clock
+				// never goes below zero.
+				if ((LocalData.Instance.ArenaLifeTime - DateTime.MinValue).TotalSeconds >= 1)
 				{
 					LocalData.Instance.ArenaLifeTime = LocalData.Instance.ArenaLifeTime.AddSeconds(-1);
 				}
@@ -168,6 +168,7 @@ public class UIGameController : MonoBehaviour
 
 		seq.Insert(delay, _miniMapTransform.DOAnchorPosX(_miniMapTargetX, 0.2f));
 		seq.Insert(delay, _settingsBtn.RectTransform.DOAnchorPosX(_settingBtnTargetX, 0.2f));
+		seq.Insert(delay, accelerationPanel.DOAnchorPosX(_accelerationTargetX, 0.2f));
 		seq.Insert(delay, _leaderboardTransform.DOAnchorPosX(_leaderboardTargetX, 0.2f));
 		seq.Play();
 

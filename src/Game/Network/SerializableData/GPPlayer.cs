@@ -31,7 +31,8 @@ namespace Game.Network.SerializableData
 		public static void FromPacket(NetPacket packet, ref GPPlayer gpPlayer)
 		{
 			gpPlayer._header = packet.ReadInt8();
-			gpPlayer.isGround = (gpPlayer._header & 31) != 0;
+			// The header packs the ground flag in bit 7 and the id in the low seven bits, as in GPSync.
+			gpPlayer.isGround = (gpPlayer._header & 128) != 0;
 			gpPlayer.id = gpPlayer._header & 127;
 			gpPlayer.mass = packet.ReadSingle();
 			gpPlayer.radius = packet.ReadSingle();
