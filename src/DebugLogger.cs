@@ -144,7 +144,11 @@ public class DebugLogger : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        CreateLogFile();
+        // An error logged before this Start has already created the log file.
+        if (_logFileFullName == null)
+        {
+            CreateLogFile();
+        }
     }
 
     private void OnDestroy()
@@ -163,6 +167,9 @@ public class DebugLogger : MonoBehaviour
         // log size 축소.
         if (logString.Length > MAX_MESSAGE_LENGTH)
             logString = logString.Substring(0, MAX_MESSAGE_LENGTH);
+
+        // The message and the recent messages each take one line of the block below.
+        logString = logString.Replace('\r', ' ').Replace('\n', ' ');
 
         // Keeps at most MAX_DEBUG_LOG recent messages. The oldest is dropped first, and the
         // current message is always the last one.
@@ -315,6 +322,11 @@ public class DebugLogger : MonoBehaviour
     {
         // This newline produces the empty line that closes the block for AppendServerLogFile.
         logString.AppendLine();
+        // An error logged by another component before this logger's Start creates the file first.
+        if (_logFileFullName == null)
+        {
+            CreateLogFile();
+        }
         File.AppendAllText(_logFileFullName, logString.ToString());
         _countError += 1;
 
@@ -524,18 +536,19 @@ public class DebugLogger : MonoBehaviour
         // successful ones are recorded in server.log.
         foreach (var errorForm in formList)
         {
-            var www = errorForm.GetRequest();
-
-            yield return www;
-
-            if (string.IsNullOrEmpty(www.error))
+            using (var www = errorForm.GetRequest())
             {
-                Debug.LogError("Debug logger : " + www.text);
-                errorForm.WriteServerLog();
-            }
-            else
-            {
-                break;
+                yield return www;
+
+                if (string.IsNullOrEmpty(www.error))
+                {
+                    Debug.LogError("Debug logger : " + www.text);
+                    errorForm.WriteServerLog();
+                }
+                else
+                {
+                    break;
+                }
             }
         }
     }

@@ -40,7 +40,7 @@ public class FileAutologger
 		
 		string color = GetColor(type);
 		
-		string log = String.Format("<p><font color=\"{0}\"><b>[MESSAGE]</b><br>{1}<font><br><font color=\"808080\"><b>[STACK TRACE]</b><br>{2}</font></p>", color, msg, stackTrace);		
+		string log = String.Format("<p><font color=\"{0}\"><b>[MESSAGE]</b><br>{1}</font><br><font color=\"808080\"><b>[STACK TRACE]</b><br>{2}</font></p>", color, msg, stackTrace);		
 		File.AppendAllText(_logFullPath, log);
 	}
 	

@@ -58,10 +58,8 @@ public class MatchStatsTransition : Transition
     {
         _titleRect.anchoredPosition = new Vector2(_targetTitlePos.x, 200);
         _middleBarItem.ParentTransform.anchoredPosition = new Vector2(_middleBarItem.ParentTransform.anchoredPosition.x, 200);
-        // The right bar item is hidden sideways here (X = 2880) but Push only restores its Y, so
-        // its X stays at 2880 after the screen opens; with this line, Push alone does not bring it
-        // back on screen.
-        _rightBarItem.ParentTransform.anchoredPosition = new Vector2(2880, _rightBarItem.ParentTransform.anchoredPosition.y);
+        // The right bar item is parked above, like the middle one, since Push restores only Y.
+        _rightBarItem.ParentTransform.anchoredPosition = new Vector2(_rightBarItem.ParentTransform.anchoredPosition.x, 200);
 
         // Rows 1-3 and the back button start at 2200, rows 4-6 and the play button at 2880,
         // matching the two groups in the append order.

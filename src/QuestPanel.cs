@@ -214,6 +214,8 @@ public class QuestPanel : Panel
             // formats it as a duration; 1h30m left shows 01:30:00. A negative remainder throws and
             // lands in the catch.
             _nextQuestTime = new DateTime() + (LocalData.Instance.NextQuestTime - serverTime);
+            // A later stats reply restarts the one countdown instead of running it twice.
+            GameThreadManager.Instance.StopCoroutine(_countdownTimer);
             GameThreadManager.Instance.StartCoroutine(_countdownTimer);
         }
 	    catch (Exception)

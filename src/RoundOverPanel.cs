@@ -258,15 +258,18 @@ public class RoundOverPanel : Panel
 		{
 			_separatorRect.gameObject.SetActive(false);
 
-			RateItems[3].gameObject.SetActive(false);
-
-			// This shifts positions again on every stats reply, so two replies move the rows down
-			// 200 units.
-			for (int i = 0; i < RateItems.Length - 1; i++)
+			// The rows move once, on the reply that hides the fourth row; later replies find it
+			// hidden and leave them in place.
+			if (RateItems[3].gameObject.activeSelf)
 			{
-				RectTransform rect = RateItems[i].GetComponent<RectTransform>();
+				RateItems[3].gameObject.SetActive(false);
 
-				rect.localPosition = new Vector3(rect.localPosition.x, rect.localPosition.y - 100, rect.localPosition.z);
+				for (int i = 0; i < RateItems.Length - 1; i++)
+				{
+					RectTransform rect = RateItems[i].GetComponent<RectTransform>();
+
+					rect.localPosition = new Vector3(rect.localPosition.x, rect.localPosition.y - 100, rect.localPosition.z);
+				}
 			}
 		}
 		else

@@ -19,12 +19,13 @@ using static InProcess;
 public class DebugTests
 {
     // A launch of the first scene's logging part: DebugCallback hands errors to DebugLogger, whose
-    // Start sends what earlier launches left in error.log.
-    static void Launch()
+    // Start sends what earlier launches left in error.log; an early error comes before that Start.
+    static void Launch(string earlyError = null)
     {
         EngineHost.Reset();
         EngineHost.Placeholder<DebugCallback>("DebugCallback");
         EngineHost.Placeholder<DebugLogger>("DebugLogger");
+        if (earlyError != null) Debug.LogError(earlyError);
         EngineHost.Frame(0.02f);
     }
 
@@ -37,11 +38,12 @@ public class DebugTests
         SharedPrefs.Init();
         JsonNode[] Sent(string text) => servers.Http.Reports.ToArray().Select(r => JsonNode.Parse(r.Fields["data"]))
             .Where(d => ((string)d["data"]["mobile"]["error"]["message"]).Contains(text)).ToArray();
-        Launch();
+        Launch("Early in the arena");
         Debug.LogError("Boom in the arena");
         Assert.Empty(servers.Http.Reports);
         Launch();
         Until(() => File.ReadAllText(sentLog).Contains("Boom"), 15);  // a sent error is recorded once its answer came
+        Assert.Single(Sent("Early in the arena"));
         var report = Assert.Single(Sent("Boom"))["data"];
         Assert.Equal("Error : Boom in the arena", (string)report["mobile"]["error"]["message"]);
         Assert.Equal(DeviceInfo.BundleVersion, (string)report["mobile"]["error"]["build_version"]);
@@ -64,16 +66,16 @@ public class DebugTests
         string log;
         using (var c = new Client()) { c.WaitFor("MenuScene_OnEnter"); log = Path.Combine(c.DataDir, "Logs"); }
         string html = File.ReadAllText(Assert.Single(Directory.GetFiles(log)));
-        Assert.Contains("<font color=\"3333ff\"><b>[MESSAGE]</b><br>MenuScene_OnEnter<font>", html);
+        Assert.Contains("<font color=\"3333ff\"><b>[MESSAGE]</b><br>MenuScene_OnEnter</font>", html);
         string dir = InProcess.Clear();
         FileAutologger.Instance.Start();
         Debug.LogWarning("a warning");
         Debug.LogError("an error");
         Debug.LogException(new InvalidOperationException("an exception"));
         html = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(dir, "Logs"))));
-        Assert.Contains("<font color=\"cc9900\"><b>[MESSAGE]</b><br>a warning<font>", html);
-        Assert.Contains("<font color=\"red\"><b>[MESSAGE]</b><br>an error<font>", html);
-        Assert.Contains("<font color=\"red\"><b>[MESSAGE]</b><br>InvalidOperationException: an exception<font>", html);
+        Assert.Contains("<font color=\"cc9900\"><b>[MESSAGE]</b><br>a warning</font>", html);
+        Assert.Contains("<font color=\"red\"><b>[MESSAGE]</b><br>an error</font>", html);
+        Assert.Contains("<font color=\"red\"><b>[MESSAGE]</b><br>InvalidOperationException: an exception</font>", html);
     }
 
     [Fact]
@@ -179,6 +181,9 @@ public class DebugTests
         FileManager.DeleteFile(f);
         Assert.Equal("File does not exist", Assert.Throws<Exception>(() => FileManager.DeleteFile(f)).Message);
         Assert.Equal("Invalid file name", Assert.Throws<Exception>(() => FileManager.GetFileExists("")).Message);
+        string plain = "plain-" + Guid.NewGuid().ToString("N") + ".txt"; // no directory part: the working directory
+        FileManager.CreateFile(plain);
+        FileManager.DeleteFile(plain);
         FileManager.SetCurrentPath("Data");
         Assert.Equal("Dataa.txt", FileManager.GetRelativeFilePath("a.txt"));
         FileManager.SetCurrentPath(null);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Game.User;
 using StandIn.Servers;
 using UnityEngine;
@@ -176,6 +177,24 @@ public class MenuJobsTests
 		Click(c, "_questBtn", 1.5);
 		c.WaitFor("[Warning] Please update local quest time");
 		Assert.Contains("_nextQuestLabel \"\"", c.Screen());
+	}
+
+	// Every quest claimed: the "all done" countdown runs once, however many stats replies come.
+	[Fact]
+	public void AllQuestsDoneCountdownRunsOnceAcrossStatsReplies()
+	{
+		using var servers = StandIns.Start();
+		string data = Client.NewDataDir();
+		File.WriteAllText(Path.Combine(data, "prefs.json"), "{\"uniqueId\":\"all-done\"}");
+		lock (servers.Store.Lock) { var p = servers.Store.NewPlayer("all-done"); p.Quests.Clear(); p.QuestsNextTime = Store.NowMs + 3_600_000; }
+		using var c = Menu(data);
+		Click(c, "_questBtn", 1.5);
+		Click(c, "BACK");
+		Click(c, "_questBtn", 1.5);
+		TimeSpan Left() => TimeSpan.Parse(Regex.Match(c.Screen(), "_nextQuestDoneLabel \"All quests done. New in <color=#08d808ff>([\\d:]+)<").Groups[1].Value);
+		var first = Left();
+		c.Do("wait 3");
+		Assert.InRange((first - Left()).TotalSeconds, 2, 4);
 	}
 
 	[Fact]
